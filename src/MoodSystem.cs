@@ -116,7 +116,7 @@ namespace 猫娘
         /// <summary>
         /// Called on player interactions. Shifts mood based on action type.
         /// </summary>
-        public static void OnInteraction(string actionId, bool positive)
+        public static void OnInteraction(string actionId, bool positive = true)
         {
             Load();
 

@@ -137,9 +137,9 @@ namespace 猫娘
             int weather = SeasonSystem.GetWeatherDropBonus();
             if (weather >= 0 && rand.Next(100) < 30)
             {
-                猫娘.item.getitem(weather, 1);
+                item.getitem(weather, 1);
             }
-            猫娘.item.saveitemquantity();
+            item.saveitemquantity();
         }
 
         /// <summary>创建带自定义 User-Agent 的 WebClient</summary>
@@ -2237,6 +2237,20 @@ namespace 猫娘
             PersonalitySystem.RecordInteraction("joke"); MemorySystem.RecordInteraction("joke");
             CountAndAchieve("cnt_joke", 10, "joke_10");
             PhotoAlbum.Snap("first_joke"); pgiitem();
+        }
+        private static void DoJue()
+        {
+            ConsoleHelper.DebugLog("互动: jue(噘嘴)");
+            var lines = LocManager.GetList("jue_lines");
+            ConsoleHelper.WriteCat(PersonalitySystem.Decorate(lines[rand.Next(0, lines.Length)].Replace("{0}", master).Replace("{1}", name)));
+            ConsoleHelper.WriteLine();
+            haogan.change(1 + PersonalitySystem.GetInteractionBonus("jue"), true);
+            haogan.save();
+            days.change_action(1); days.save();
+            TaskManager.OnAction("jue");
+            MoodSystem.OnInteraction("jue");
+            PersonalitySystem.RecordInteraction("jue"); MemorySystem.RecordInteraction("jue");
+            pgiitem();
         }
 
         private static void DoChat()

@@ -16,6 +16,7 @@ namespace 猫娘
         private static string name = "猫娘";
         private static string master = "主人";
         private haogan haogan = Program.haogan;
+        public const int MAX_ACTION = Constants.MaxAction;
         public int day;
         public int action;
 
