@@ -392,9 +392,9 @@ namespace 猫娘
                 case "coin_5000": { int c = ShopManager.GetCoins(); return $"{c}/5000"; }
                 case "launch_100": { int v = MarkerManager.GetInt("cnt_launch", 0); return $"{v}/100"; }
                 case "launch_500": { int v = MarkerManager.GetInt("cnt_launch", 0); return $"{v}/500"; }
-                case "register_7": { int v = MarkerManager.GetInt("cnt_register", 0); return $"{v}/7"; }
-                case "register_30": { int v = MarkerManager.GetInt("cnt_register", 0); return $"{v}/30"; }
-                case "register_100": { int v = MarkerManager.GetInt("cnt_register", 0); return $"{v}/100"; }
+                case "register_7": { int.TryParse(SaveHelper.ReadFirstLine(Constants.RegisterFile), out int v); return $"{v}/7"; }
+                case "register_30": { int.TryParse(SaveHelper.ReadFirstLine(Constants.RegisterFile), out int v); return $"{v}/30"; }
+                case "register_100": { int.TryParse(SaveHelper.ReadFirstLine(Constants.RegisterFile), out int v); return $"{v}/100"; }
                 case "cook_10": { int v = MarkerManager.GetInt("cnt_cook", 0); return $"{v}/10"; }
                 case "garden_10": { int v = MarkerManager.GetInt("cnt_harvest", 0); return $"{v}/10"; }
                 case "joke_10": { int v = MarkerManager.GetInt("cnt_joke", 0); return $"{v}/10"; }

@@ -82,7 +82,8 @@ namespace 猫娘
 
         public static void RecordTravel(string locationId)
         {
-            string name = LocManager.Get("loc_" + locationId + "_name");
+            // The map's own table knows the name (some name keys differ from the id, e.g. loc_mtn_name).
+            string name = MapManager.GetLocation(locationId)?.Name;
             // A result starting with the key prefix is treated as a missing translation, so the
             // raw id is stored.
             if (string.IsNullOrEmpty(name) || name.StartsWith("loc_"))

@@ -109,6 +109,7 @@ namespace 猫娘
                 ConsoleHelper.DrawSeparator('~', 36, ConsoleColor.Magenta);
                 ConsoleHelper.WriteLine();
                 PhotoAlbum.Snap("first_visitor"); Program.achievements?.Unlock("visitor_first");
+                MemorySystem.RecordSpecial("visitor");
                 // This runs after VisitCount has been incremented, so the arrival in progress
                 // counts toward the all-visitors achievements.
                 CheckAllVisitors();

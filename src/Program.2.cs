@@ -68,10 +68,10 @@ namespace 猫娘
             catch { }
             Environment.Exit(exitCode);
         }
-        private static void SafeRestart(string extraArgs = null)
+        private static void SafeRestart(string extraArgs = null, bool save = true)
         {
-            try { OnBeforeExit?.Invoke(); } catch { }
-            try
+            if (save) try { OnBeforeExit?.Invoke(); } catch { }
+            if (save) try
             {
                 achievements?.Save();
                 MarkerManager.Save();
@@ -98,6 +98,7 @@ namespace 猫娘
                         if (string.Equals(a, m, StringComparison.OrdinalIgnoreCase)) { isMode = true; break; }
                     if (!isMode) parts.Add(a);
                 }
+            if (string.IsNullOrEmpty(extraArgs) && Ui.Mode == Ui.UiMode.Console) extraArgs = "-console";
             if (!string.IsNullOrEmpty(extraArgs)) parts.Add(extraArgs);
             return string.Join(" ", parts);
         }
@@ -615,15 +616,17 @@ namespace 猫娘
             }
 
             string banner = LocManager.Get("ui_welcome_banner");
-            ConsoleHelper.WriteColored("╔══════════════════════════════════╗", Constants.CatColor);
-            ConsoleHelper.WriteColored("║         " + banner + PadWelcomeText(banner) + "║", Constants.CatColor);
-            ConsoleHelper.WriteColored("╚══════════════════════════════════╝", Constants.CatColor);
+            ConsoleHelper.WriteColoredLine("╔══════════════════════════════════╗", Constants.CatColor);
+            ConsoleHelper.WriteColoredLine("║         " + banner + PadWelcomeText(banner) + "║", Constants.CatColor);
+            ConsoleHelper.WriteColoredLine("╚══════════════════════════════════╝", Constants.CatColor);
             ConsoleHelper.WriteLine();
 
             if (signedToday)
                 ConsoleHelper.WriteCat(LocManager.Get("ui_sign_remind", master, 猫娘.haogan.time(), registerCount, LocManager.Get("cmd_sign")));
             else
                 ConsoleHelper.WriteCat(LocManager.Get("ui_sign_done", master, 猫娘.haogan.time(), registerCount));
+            string recall = MemorySystem.GetMemoryLine();
+            if (recall != null) ConsoleHelper.WriteCat(recall);
 
             ConsoleHelper.WriteLine();
             ConsoleHelper.UpdateTitle();
@@ -691,7 +694,7 @@ namespace 猫娘
             {
                 using (var wc = NewWebClient())
                 {
-                    byte[] data = wc.DownloadData("https://mirror.nekocat.example/c%23/nya-aicoding/version.txt");
+                    byte[] data = wc.DownloadData(Constants.ServerUrl(Constants.VersionUrl));
                     string remote = Encoding.Default.GetString(data);
                     int remoteVer = Constants.ParseVersionInt(remote);
                     if (remoteVer == 0) return; // 解析失败，静默跳过
@@ -722,7 +725,7 @@ namespace 猫娘
                 ConsoleHelper.WriteColoredLine(LocManager.Get("sys_update_dl_exe"), ConsoleColor.DarkGray);
                 using (var wc = NewWebClient())
                 {
-                    wc.DownloadFile("https://mirror.nekocat.example/c%23/nya-aicoding/nya.exe", newPath);
+                    wc.DownloadFile(Constants.ServerUrl(Constants.NyaExeUrl), newPath);
                 }
 
                 // 2. 下载 MD5 校验值
@@ -730,7 +733,7 @@ namespace 猫娘
                 string expectedMd5;
                 using (var wc = NewWebClient())
                 {
-                    byte[] data = wc.DownloadData("https://mirror.nekocat.example/c%23/nya-aicoding/MD5.txt");
+                    byte[] data = wc.DownloadData(Constants.ServerUrl(Constants.MD5Url));
                     expectedMd5 = Encoding.Default.GetString(data).Trim();
                 }
 
@@ -804,7 +807,7 @@ namespace 猫娘
             {
                 using (var wc = NewWebClient())
                 {
-                    byte[] data = wc.DownloadData("https://mirror.nekocat.example/c%23/nya-aicoding/version.txt");
+                    byte[] data = wc.DownloadData(Constants.ServerUrl(Constants.VersionUrl));
                     string remote = Encoding.Default.GetString(data);
                     int remoteVer = Constants.ParseVersionInt(remote);
                     if (remoteVer == 0)
@@ -838,18 +841,18 @@ namespace 猫娘
             ConsoleHelper.WriteLine();
             try
             {
-                Process.Start("https://mirror.nekocat.example/cshap/archive/");
+                Process.Start(Constants.ServerUrl(Constants.ArchiveMirrorUrl));
                 ConsoleHelper.WriteSuccess(LocManager.Get("sys_archive_ok"));
                 ConsoleHelper.WriteLine();
-                ConsoleHelper.WriteColoredLine(LocManager.Get("sys_archive_main", "https://nekocat.example/cshap/archive/"), ConsoleColor.DarkGray);
-                ConsoleHelper.WriteColoredLine(LocManager.Get("sys_archive_mirror", "https://mirror.nekocat.example/cshap/archive/"), ConsoleColor.DarkGray);
+                ConsoleHelper.WriteColoredLine(LocManager.Get("sys_archive_main", Constants.ServerUrl(Constants.ArchiveUrl)), ConsoleColor.DarkGray);
+                ConsoleHelper.WriteColoredLine(LocManager.Get("sys_archive_mirror", Constants.ServerUrl(Constants.ArchiveMirrorUrl)), ConsoleColor.DarkGray);
                 ConsoleHelper.WriteLine();
             }
             catch
             {
                 ConsoleHelper.WriteError(LocManager.Get("sys_archive_fail"));
-                ConsoleHelper.WriteColoredLine("  https://nekocat.example/cshap/archive/", ConsoleColor.Cyan);
-                ConsoleHelper.WriteColoredLine("  https://mirror.nekocat.example/cshap/archive/", ConsoleColor.Cyan);
+                ConsoleHelper.WriteColoredLine("  " + Constants.ServerUrl(Constants.ArchiveUrl), ConsoleColor.Cyan);
+                ConsoleHelper.WriteColoredLine("  " + Constants.ServerUrl(Constants.ArchiveMirrorUrl), ConsoleColor.Cyan);
                 ConsoleHelper.WriteLine();
             }
         }
@@ -1076,21 +1079,21 @@ namespace 猫娘
                 else GardenSystem.Display();
                 return;
             }
-            if (cmd.StartsWith("chat ") || cmd.StartsWith("与"))
+            if (cmd.StartsWith("chat ") || cmd.StartsWith("与") && !cmd.EndsWith("玩耍"))
             {
                 string name = cmd.Substring(cmd.IndexOf(' ') + 1).Trim();
                 if (name.EndsWith("聊天")) name = name.Substring(0, name.Length - 2).Trim();
                 NpcVisitor.Chat(name);
                 return;
             }
-            if (cmd.StartsWith("play ") || cmd.StartsWith("玩耍 "))
+            if (cmd.StartsWith("play ") || cmd.StartsWith("玩耍 ") || cmd.StartsWith("与") && cmd.EndsWith("玩耍"))
             {
                 string name = cmd.Substring(cmd.IndexOf(' ') + 1).Trim();
                 if (name.StartsWith("与") && name.EndsWith("玩耍")) name = name.Substring(1, name.Length - 3).Trim();
                 NpcVisitor.Play(name);
                 return;
             }
-            if (cmd.StartsWith("送") || cmd.StartsWith("gift ") && NpcVisitor.IsVisiting)
+            if (cmd.StartsWith("送") || cmd.StartsWith("gift "))
             {
                 // "送 <名字> <道具ID>"
                 var parts = cmd.Substring(cmd.IndexOf(' ') + 1).Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
@@ -1346,8 +1349,7 @@ namespace 猫娘
                 ConsoleHelper.WriteLine();
                 ConsoleHelper.WriteSystem(LocManager.Get("reset_done"));
                 ConsoleHelper.Sleep(3000);
-                System.Diagnostics.Process.Start(Assembly.GetExecutingAssembly().Location);
-                SafeShutdown(0);
+                SafeRestart(null, false);
             }
             else
                 ConsoleHelper.WriteSystem(LocManager.Get("reset_cancel"));
@@ -1553,11 +1555,11 @@ namespace 猫娘
                 using (var wc = NewWebClient())
                 {
                     string url = LocManager.CurrentLang == "en"
-                        ? "https://mirror.nekocat.example/c%23/nya-aicoding/help_en.txt"
+                        ? Constants.HelpUrlEn
                         : LocManager.CurrentLang == "ja"
-                        ? "https://mirror.nekocat.example/c%23/nya-aicoding/help_ja.txt"
-                        : "https://mirror.nekocat.example/c%23/nya-aicoding/help.txt";
-                    byte[] data = wc.DownloadData(url);
+                        ? Constants.HelpUrlJa
+                        : Constants.HelpUrl;
+                    byte[] data = wc.DownloadData(Constants.ServerUrl(url));
                     ConsoleHelper.WriteSystem(Encoding.UTF8.GetString(data));
                     ConsoleHelper.WriteLine();
                 }
@@ -1610,7 +1612,7 @@ namespace 猫娘
                 {
                     ConsoleHelper.WriteSuccess(LocManager.Get("save_slot_load_ok", slot));
                     ConsoleHelper.Sleep(1000);
-                    SafeRestart();
+                    SafeRestart(null, false);
                 }
             }
         }
@@ -1797,11 +1799,11 @@ namespace 猫娘
                 using (var wc = NewWebClient())
                 {
                     string url = LocManager.CurrentLang == "en"
-                        ? "https://mirror.nekocat.example/c%23/nya-aicoding/about_en.txt"
+                        ? Constants.AboutUrlEn
                         : LocManager.CurrentLang == "ja"
-                        ? "https://mirror.nekocat.example/c%23/nya-aicoding/about_ja.txt"
-                        : "https://mirror.nekocat.example/c%23/nya-aicoding/about.txt";
-                    byte[] data = wc.DownloadData(url);
+                        ? Constants.AboutUrlJa
+                        : Constants.AboutUrl;
+                    byte[] data = wc.DownloadData(Constants.ServerUrl(url));
                     ConsoleHelper.WriteSystem(Encoding.UTF8.GetString(data));
                 }
             }
@@ -2365,6 +2367,7 @@ namespace 猫娘
                     posResult = LocManager.Get("event_jealous_pos", name);
                     negResult = LocManager.Get("event_jealous_neu", name);
                     MoodSystem.OnInteraction("jealous", false);
+                    CountAndAchieve("cnt_jealous", 5, "jealous_5");
                     break;
                 case "future":
                     options = LocManager.GetList("event_future_opts");

@@ -198,6 +198,7 @@ namespace 猫娘
             // The photo is taken only once ever because Snap keeps its own marker, even though the
             // celebration repeats every year.
             PhotoAlbum.Snap("birthday");
+            MemorySystem.RecordSpecial("birthday");
         }
     }
 
@@ -350,6 +351,7 @@ namespace 猫娘
                 // The countdown starts at 4, so ConsumeStay must run four times before he leaves.
                 MarkerManager.Set("merchant_countdown", "4");
                 MarkerManager.Set("merchant_last_day", day.ToString());
+                MemorySystem.RecordSpecial("merchant");
             }
         }
 

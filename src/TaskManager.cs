@@ -187,8 +187,8 @@ namespace 猫娘
                 var q = _once[i];
                 if (q.Claimed) continue;
                 bool shouldClaim = false;
-                if (q.Id == "o_aff_50" && value >= 50 && !MarkerManager.Has("once_aff_50")) { shouldClaim = true; MarkerManager.Set("once_aff_50", "1"); }
-                if (q.Id == "o_aff_100" && value >= 100 && !MarkerManager.Has("once_aff_100")) { shouldClaim = true; MarkerManager.Set("once_aff_100", "1"); }
+                if (q.Id == "o_aff_50" && value >= 50 && !MarkerManager.Has("once_o_aff_50")) { shouldClaim = true; MarkerManager.Set("once_o_aff_50", "1"); }
+                if (q.Id == "o_aff_100" && value >= 100 && !MarkerManager.Has("once_o_aff_100")) { shouldClaim = true; MarkerManager.Set("once_o_aff_100", "1"); }
                 if (shouldClaim)
                 {
                     q.Claimed = true; changed = true;

@@ -34,16 +34,16 @@ namespace 猫娘
                     string dn = System.IO.Path.GetFileName(dir);
                     if (skipNames.Contains(dn)) continue;
                     string dest = System.IO.Path.Combine(newDir, dn);
-                    // The config folder is split: lang.dat stays at the root and everything else
-                    // moves. The root folder is removed only once it is empty, so it survives
-                    // while lang.dat remains.
+                    // The config folder is split: lang.dat and the server setting stay at the root
+                    // and everything else moves. The root folder is removed only once it is empty,
+                    // so it survives while they remain.
                     if (dn == Constants.ConfigDir)
                     {
                         System.IO.Directory.CreateDirectory(dest);
                         foreach (string cf in System.IO.Directory.GetFiles(dir))
                         {
                             string cfn = System.IO.Path.GetFileName(cf);
-                            if (cfn == "lang.dat") continue;
+                            if (cfn == "lang.dat" || cfn == UpdateServerFile) continue;
                             string cfDest = System.IO.Path.Combine(dest, cfn);
                             try { System.IO.File.Move(cf, cfDest); }
                             catch { }
@@ -164,6 +164,23 @@ namespace 猫娘
         public const string AboutUrlJa = "https://mirror.updates.example/nya/about_ja.txt";
         public const string ArchiveUrl = "https://updates.example/archive/";
         public const string ArchiveMirrorUrl = "https://mirror.updates.example/archive/";
+
+        /// <summary>
+        /// The server setting: a base address (e.g. http://127.0.0.1:8765) in
+        /// 猫娘的小本本/config/update_server.dat, shared by all languages like lang.dat. When set, each
+        /// address above becomes the base plus its last part (…/version.txt → base/version.txt,
+        /// …/archive/ → base/archive/); otherwise it stays as it is.
+        /// </summary>
+        public const string UpdateServerFile = "update_server.dat";
+        public static string ServerUrl(string url)
+        {
+            string f = System.IO.Path.Combine(BaseDataDir, ConfigDir, UpdateServerFile);
+            string b = null;
+            try { if (System.IO.File.Exists(f)) b = System.IO.File.ReadAllText(f).Trim(); }
+            catch { }
+            if (string.IsNullOrEmpty(b)) return url;
+            return b.TrimEnd('/') + url.Substring(url.TrimEnd('/').LastIndexOf('/'));
+        }
 
         public const string DefaultName = "猫娘";
         public const string DefaultMaster = "主人";

@@ -16,12 +16,14 @@ namespace 猫娘
         private static string name = "猫娘";
         private static string master = "主人";
         private haogan haogan = Program.haogan;
-        public const int MAX_ACTION = Constants.MaxAction;
+        public static int MAX_ACTION => Constants.MaxAction + RoomDecor.DailyActionBonus;
         public int day;
         public int action;
 
         public void initialization()
         {
+            master = LocManager.Get("default_master");
+            name = LocManager.Get("default_name");
             if (SaveHelper.FileExists(Constants.CallFile))
             {
                 // The fallback applies only when the read returns null. Other content is used
@@ -63,8 +65,8 @@ namespace 猫娘
 
         public bool CheckDayEnd()
         {
-            // The day ends only once spent actions reach MaxAction.
-            if (action < Constants.MaxAction)
+            // The day ends only once spent actions reach MAX_ACTION (furniture adds to it).
+            if (action < MAX_ACTION)
                 return false;
 
             day++;
@@ -105,6 +107,7 @@ namespace 猫娘
             MapManager.ResetToHome();
             // Receives the already incremented day number.
             Program.haogan.CheckDayStory(day);
+            CatDiary.TryWriteDiary();
 
             ConsoleHelper.WriteLine();
             ConsoleHelper.WriteCat(LocManager.Get("sys_bedtime", master));
@@ -131,7 +134,7 @@ namespace 猫娘
         
         public int get_available_action()
         {
-            return Constants.MaxAction - action;
+            return MAX_ACTION - action;
         }
 
         public void save()

@@ -28,6 +28,7 @@ namespace 猫娘
         /// so the weighting restarts for each run of the process.
         /// </summary>
         private static int[] _gamePlayCount = new int[9];
+        private bool _won;
         public void start()
         {
             Random rnd = new Random();
@@ -289,6 +290,7 @@ namespace 猫娘
                 if (Program.IsLuckyDay()) rewardKan *= 2;
                 ShopManager.AddCoins(rewardKan);
                 Program.achievements?.Unlock("game_rps_win");
+                _won = true;
             }
             else
             {
@@ -836,8 +838,10 @@ namespace 猫娘
         /// Records that this game was played as a persistent marker. The all-games achievement
         /// unlocks only once markers 1 through 9 are all set, no matter which launcher set them.
         /// </summary>
-        private static void MarkGamePlayed(int gameId)
+        private void MarkGamePlayed(int gameId)
         {
+            // The memory is the cat's: the player's win is its loss.
+            MemorySystem.RecordGame(LocManager.GetList("mem_game_names")[gameId - 1], !_won);
             MarkerManager.Set("played_game_" + gameId, "1");
             for (int i = 1; i <= 9; i++)
                 if (!MarkerManager.Has("played_game_" + i)) return;
@@ -933,6 +937,7 @@ namespace 猫娘
         /// </summary>
         private void RecordWin()
         {
+            _won = true;
             haogan.GameWins++;
             haogan.save();
             if (haogan.GameWins >= 10) { Program.achievements?.Unlock("game_10"); PhotoAlbum.Snap("game_10"); }
