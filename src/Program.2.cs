@@ -759,12 +759,20 @@ namespace 猫娘
                 ConsoleHelper.WriteSuccess(LocManager.Get("sys_update_done"));
                 ConsoleHelper.WriteLine();
 
-                // 5. 隐藏窗口启动脚本 + 退出
-                Process.Start(new ProcessStartInfo("cmd.exe", "/c \"" + batPath + "\"")
+                // 5. 隐藏窗口启动脚本 + 退出（脚本要 Windows 的 cmd.exe，没有时报出这一步）
+                try
                 {
-                    UseShellExecute = true,
-                    WindowStyle = ProcessWindowStyle.Hidden
-                });
+                    Process.Start(new ProcessStartInfo("cmd.exe", "/c \"" + batPath + "\"")
+                    {
+                        UseShellExecute = true,
+                        WindowStyle = ProcessWindowStyle.Hidden
+                    });
+                }
+                catch (Exception e)
+                {
+                    try { File.Delete(batPath); } catch { }
+                    throw new Exception(LocManager.Get("sys_update_swap_fail", e.Message), e);
+                }
                 SafeShutdown(0);
             }
             catch (Exception e)

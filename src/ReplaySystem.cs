@@ -112,7 +112,7 @@ namespace 猫娘
             {
                 foreach (string line in lines)
                 {
-                    PlayLine(line);
+                    PlayLine(line.Replace("{0}", Program.name));
                     ConsoleHelper.WriteLine();
                     ConsoleHelper.Sleep(350);
                 }

@@ -10,8 +10,9 @@ namespace 猫娘
         Days days = Program.days;
         public void initialization()
         {
-            // Each setting loads only if its file exists. Otherwise the static default declared
-            // below stays in place.
+            // Each setting loads only if its file exists. Otherwise the language's default stays.
+            master = LocManager.Get("default_master");
+            name = LocManager.Get("default_name");
             if (SaveHelper.FileExists("config/call.dat"))
             {
                 master = SaveHelper.ReadAllText("config/call.dat")?.Trim() ?? LocManager.Get("default_master");
