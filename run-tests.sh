@@ -1,10 +1,10 @@
 #!/bin/bash
-# Installs what a new Debian machine lacks (Mono, its WinForms, Xvfb; NuGet restore), builds the game and the
+# Installs what a new Debian machine lacks (Mono, its WinForms, Xvfb, xdotool; NuGet restore), builds the game and the
 # tests, runs the tests under mono (inside Xvfb) and prints "N passed, N failed". Exits non-zero when a test fails.
 set -o pipefail
 cd "$(dirname "$0")"
 need=""
-for p in mono-runtime mono-devel libmono-system-windows-forms4.0-cil xvfb xauth fonts-wqy-microhei; do
+for p in mono-runtime mono-devel libmono-system-windows-forms4.0-cil xvfb xauth xdotool fonts-wqy-microhei; do
   dpkg -s $p >/dev/null 2>&1 || need="$need $p"
 done
 if [ -n "$need" ]; then
