@@ -158,20 +158,16 @@ namespace 猫娘
                     string actionName = LocManager.Get("mem_recall_" + selected.Value);
                     if (actionName.StartsWith("mem_recall_"))
                         actionName = selected.Value;
-                    return "主人刚才" + actionName + "了猫猫喵~还要！";
+                    return LocManager.Get("mem_recall_action", actionName);
                 }
 
                 if (selected.Id.StartsWith("special_"))
                 {
                     // 8 is the length of "special_".
                     string eventName = selected.Id.Substring(8);
-                    if (eventName == "birthday")
-                        return "生日那天的蛋糕好好吃喵~";
-                    if (eventName == "merchant")
-                        return "上次那个商人卖的东西好有趣喵~";
-                    if (eventName == "visitor")
-                        return "上次来的朋友什么时候再来喵~";
-                    return "上次发生的事情猫猫还记得喵~";
+                    if (eventName == "birthday" || eventName == "merchant" || eventName == "visitor")
+                        return LocManager.Get("mem_special_" + eventName);
+                    return LocManager.Get("mem_special_other");
                 }
             }
             return null;
