@@ -65,8 +65,8 @@ namespace 猫娘
         {
             item_id = new int[n];
             for (int i = 0; i < n; i++) item_id[i] = i;
-            name = Resize(name, n);
-            description = Resize(description, n);
+            Array.Resize(ref name, n);
+            Array.Resize(ref description, n);
         }
 
         public void setname(string n, int index)
@@ -127,9 +127,7 @@ namespace 猫娘
         /// <summary>旧存档物品种数不同时改变长度，已有的数量保留。</summary>
         public void migrate_quantity(int n)
         {
-            int[] q = new int[n];
-            if (quantity != null) Array.Copy(quantity, q, Math.Min(n, quantity.Length));
-            quantity = q;
+            Array.Resize(ref quantity, n);
         }
 
         // ---- 好感值 ----
@@ -292,13 +290,6 @@ namespace 猫娘
                     randomgetitem(1);
                     break;
             }
-        }
-
-        private static string[] Resize(string[] a, int n)
-        {
-            string[] r = new string[n];
-            if (a != null) Array.Copy(a, r, Math.Min(n, a.Length));
-            return r;
         }
     }
 }
