@@ -25,7 +25,7 @@ namespace 猫娘
             try { LoadAllTranslations(); }
             catch (Exception ex) { try { File.WriteAllText("lang_debug.log", "LoadAllTranslations FAILED: " + ex.Message); } catch { } }
 
-            string initLang = startupLang;
+            string initLang = Normalize(startupLang);
             if (string.IsNullOrEmpty(initLang))
                 initLang = LoadSavedLang();
             if (string.IsNullOrEmpty(initLang))

@@ -42,7 +42,8 @@ namespace 猫娘
 
         // 被动成就统计
         private static int _launchCount;
-        private static readonly string[] ModeFlags = { "-console", "--console", "console", "-gui", "--gui", "gui" };
+        // 重启时带上的会话开关（启动指令和 -lang 不带：语言已存进 lang.dat）
+        private static readonly string[] SessionFlags = { "-n", "n", "debug", "-debug", "-s", "silent", "--silent", "s" };
         private static string _pendingUpdateVer;
 
         // 指令路由：精确匹配用 Dictionary
@@ -82,7 +83,14 @@ namespace 猫娘
                 item?.saveitemquantity();
             }
             catch { }
-            System.Diagnostics.Process.Start(Assembly.GetExecutingAssembly().Location, BuildRestartArgs(extraArgs));
+            var next = System.Diagnostics.Process.Start(Assembly.GetExecutingAssembly().Location, BuildRestartArgs(extraArgs));
+            // Unix 下新进程只在本进程还在时拥有终端：藏起窗口，等它结束并带回它的退出码
+            if (Environment.OSVersion.Platform == PlatformID.Unix && next != null)
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToArray()) f.Invoke((Action)(() => { f.Hide(); Application.DoEvents(); }));
+                next.WaitForExit();
+                Environment.Exit(next.ExitCode);
+            }
             Environment.Exit(0);
         }
 
@@ -91,13 +99,7 @@ namespace 猫娘
             var parts = new List<string>();
             if (startupArgs != null)
                 foreach (var a in startupArgs)
-                {
-                    if (string.IsNullOrEmpty(a)) continue;
-                    bool isMode = false;
-                    foreach (var m in ModeFlags)
-                        if (string.Equals(a, m, StringComparison.OrdinalIgnoreCase)) { isMode = true; break; }
-                    if (!isMode) parts.Add(a);
-                }
+                    if (Array.IndexOf(SessionFlags, a) >= 0) parts.Add(a);
             if (string.IsNullOrEmpty(extraArgs) && Ui.Mode == Ui.UiMode.Console) extraArgs = "-console";
             if (!string.IsNullOrEmpty(extraArgs)) parts.Add(extraArgs);
             return string.Join(" ", parts);
@@ -1542,7 +1544,7 @@ namespace 猫娘
 
         private static void DoNyaRestart()
         {
-            // 重启进程：保留用户传入的启动参数
+            // 重启进程：保留模式和会话开关
             SafeRestart();
         }
 

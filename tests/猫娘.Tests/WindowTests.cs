@@ -36,7 +36,7 @@ namespace 猫娘.Tests
             return o.Trim();
         }
 
-        static void WaitFor(Func<bool> ok, string what)
+        internal static void WaitFor(Func<bool> ok, string what)
         {
             for (int i = 0; i < 240 && !ok(); i++) Thread.Sleep(250);
             Assert.True(ok(), what);
