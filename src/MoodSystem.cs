@@ -48,9 +48,7 @@ namespace 猫娘
         {
             get
             {
-                // Reads the field directly without Load, so before first load it shows the default
-                // enum value, Happy.
-                switch (_currentMood)
+                switch (CurrentMood)
                 {
                     case CatVisibleMood.Happy: return "(*^w^*)";
                     case CatVisibleMood.Calm: return "(=^-^=)";
@@ -67,7 +65,7 @@ namespace 猫娘
         {
             get
             {
-                return LocManager.Get("mood_name_" + _currentMood.ToString().ToLower());
+                return LocManager.Get("mood_name_" + CurrentMood.ToString().ToLower());
             }
         }
 
@@ -262,6 +260,7 @@ namespace 猫娘
 
         private static void SetMood(CatVisibleMood mood, string reason)
         {
+            Load();
             // Setting the same mood while the timer still runs does nothing, so the reason and
             // timer are not refreshed.
             if (_currentMood == mood && _moodTimer > 0) return;
@@ -285,7 +284,7 @@ namespace 猫娘
         /// </summary>
         public static int GetAffectionModifier()
         {
-            switch (_currentMood)
+            switch (CurrentMood)
             {
                 case CatVisibleMood.Happy: return 1;     // +1 step bonus
                 case CatVisibleMood.Calm: return 0;       // normal
@@ -302,8 +301,8 @@ namespace 猫娘
         /// </summary>
         public static bool IsDropBoosted()
         {
-            return _currentMood == CatVisibleMood.Happy ||
-                   _currentMood == CatVisibleMood.Curious;
+            return CurrentMood == CatVisibleMood.Happy ||
+                   CurrentMood == CatVisibleMood.Curious;
         }
 
         /// <summary>
@@ -311,7 +310,7 @@ namespace 猫娘
         /// </summary>
         public static string GetDialoguePoolPrefix()
         {
-            switch (_currentMood)
+            switch (CurrentMood)
             {
                 case CatVisibleMood.Happy: return "talk_mood_happy";
                 case CatVisibleMood.Calm: return "talk_mood_calm";

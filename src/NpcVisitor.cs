@@ -119,12 +119,9 @@ namespace 猫娘
             }
         }
 
-        /// <summary>
-        /// ConsumeStay does not call Load. If it runs before anything else has loaded, IsVisiting
-        /// reads the unloaded null and no stay is consumed.
-        /// </summary>
         public static void ConsumeStay()
         {
+            Load();
             if (!IsVisiting) return;
             _visitorStays--;
             MarkerManager.Set("npc_stays", _visitorStays.ToString());
@@ -255,9 +252,8 @@ namespace 猫娘
             if (!IsVisiting) { ConsoleHelper.WriteSystem(LocManager.Get("npc_not_visiting")); ConsoleHelper.WriteLine(); return false; }
             int idx = GetNpcIndex(_currentVisitor);
             if (idx < 0) return false;
-            // There is no lower bound on itemId, so a negative id reaches the array index. Indexes
-            // 0..9 give +3, 10..19 give +5, and 20 and up give +10.
-            if (item.quantity == null || itemId >= item.quantity.Length || item.quantity[itemId] <= 0)
+            // Indexes 0..9 give +3, 10..19 give +5, and 20 and up give +10.
+            if (item.quantity == null || itemId < 0 || itemId >= item.quantity.Length || item.quantity[itemId] <= 0)
             {
                 ConsoleHelper.WriteCat(LocManager.Get("npc_gift_no_item")); ConsoleHelper.WriteLine();
                 return false;

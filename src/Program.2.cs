@@ -1053,6 +1053,7 @@ namespace 猫娘
                 ["nya save list"] = () => DoNyaSaveList(),
                 ["nya reg"] = () => DoNyaReg(),
                 ["nya export"] = () => DoNyaExport(null),
+                ["nya birthday"] = () => DoNyaBirthdayShow(),
             };
         }
 
@@ -1857,9 +1858,9 @@ namespace 猫娘
                 ConsoleHelper.WriteLine();
                 return;
             }
+            days.change_action(1); days.save();
             energy = Math.Min(100, energy + 50 + PersonalitySystem.GetRestEnergyBonus());
             MarkerManager.Set("need_energy", energy.ToString());
-            days.change_action(1); days.save();
             PersonalitySystem.RecordInteraction("rest");
             ConsoleHelper.WriteSuccess(LocManager.Get("rest_ok", name));
             ConsoleHelper.WriteLine();
@@ -2637,8 +2638,7 @@ namespace 猫娘
                     int cost = priceMap[pi];
                     if (ShopManager.GetCoins() >= cost)
                     {
-                        ShopManager.SetCoins(ShopManager.GetCoins() - cost);
-                        GardenSystem.PlantAuto(pi);
+                        if (GardenSystem.PlantAuto(pi)) ShopManager.SetCoins(ShopManager.GetCoins() - cost);
                     }
                     else { ConsoleHelper.WriteCat(LocManager.Get("shop_no_coin")); ConsoleHelper.WriteLine(); }
                     return;

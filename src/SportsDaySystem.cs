@@ -130,9 +130,9 @@ namespace 猫娘 {
         private static void AwardMedal(int total) {
             string medal;
             int coins;
-            // Gold needs 8 or more, silver needs 5 or more, and anything lower still earns bronze,
-            // so every entry pays at least 6 coins.
-            if (total >= 8)
+            // Gold needs 7, the top score, silver needs 5 or more, and anything lower still earns
+            // bronze, so every entry pays at least 6 coins.
+            if (total >= 7)
             {
                 medal = "gold";
                 coins = 20;

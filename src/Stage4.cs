@@ -91,16 +91,17 @@ namespace 猫娘
         }
 
         /// <summary>自动种到第一个空格</summary>
-        public static void PlantAuto(int seedId)
+        public static bool PlantAuto(int seedId)
         {
             Load();
             // The seed is checked before looking for a free plot, so a bad seed is reported even
             // when the garden is full. Plant repeats all of its own checks.
-            if (seedId < 0 || seedId >= PlantDefs.Length) { ConsoleHelper.WriteSystem(LocManager.Get("garden_bad_seed")); ConsoleHelper.WriteLine(); return; }
+            if (seedId < 0 || seedId >= PlantDefs.Length) { ConsoleHelper.WriteSystem(LocManager.Get("garden_bad_seed")); ConsoleHelper.WriteLine(); return false; }
             for (int i = 0; i < PlotCount; i++)
-                if (_plots[i].PlantId < 0) { Plant(i, seedId); return; }
+                if (_plots[i].PlantId < 0) { Plant(i, seedId); return _plots[i].PlantId >= 0; }
             ConsoleHelper.WriteSystem(LocManager.Get("garden_full"));
             ConsoleHelper.WriteLine();
+            return false;
         }
 
         public static void Plant(int plotIdx, int seedId)

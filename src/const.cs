@@ -32,18 +32,18 @@ namespace 猫娘
                 foreach (string dir in System.IO.Directory.GetDirectories(BaseDataDir))
                 {
                     string dn = System.IO.Path.GetFileName(dir);
-                    if (skipNames.Contains(dn)) continue;
+                    if (skipNames.Contains(dn) || dn.StartsWith("slot_")) continue;
                     string dest = System.IO.Path.Combine(newDir, dn);
-                    // The config folder is split: lang.dat and the server setting stay at the root
-                    // and everything else moves. The root folder is removed only once it is empty,
-                    // so it survives while they remain.
+                    // The config folder is split: lang.dat, the language pack path and the server
+                    // setting stay at the root and everything else moves. The root folder is
+                    // removed only once it is empty, so it survives while they remain.
                     if (dn == Constants.ConfigDir)
                     {
                         System.IO.Directory.CreateDirectory(dest);
                         foreach (string cf in System.IO.Directory.GetFiles(dir))
                         {
                             string cfn = System.IO.Path.GetFileName(cf);
-                            if (cfn == "lang.dat" || cfn == UpdateServerFile) continue;
+                            if (cfn == "lang.dat" || cfn == "lang_path.dat" || cfn == UpdateServerFile) continue;
                             string cfDest = System.IO.Path.Combine(dest, cfn);
                             try { System.IO.File.Move(cf, cfDest); }
                             catch { }
@@ -64,8 +64,9 @@ namespace 猫娘
                 foreach (string file in System.IO.Directory.GetFiles(BaseDataDir))
                 {
                     string fn = System.IO.Path.GetFileName(file);
-                    // Language selection files stay at the root, shared by every language folder.
-                    if (fn == "lang.dat" || fn == "lang.json") continue;
+                    // Language selection files and save slots stay at the root, shared by every
+                    // language folder.
+                    if (fn == "lang.dat" || fn == "lang.json" || fn.StartsWith("slot_")) continue;
                     string dest = System.IO.Path.Combine(newDir, fn);
                     try { System.IO.File.Move(file, dest); }
                     catch { if (!System.IO.File.Exists(dest)) System.IO.File.Copy(file, dest); }

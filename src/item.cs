@@ -211,6 +211,8 @@ namespace 猫娘
             quantity[index] -= count;
 
             int v = (item_haogan_v != null && index < item_haogan_v.Length ? item_haogan_v[index] : 0) * count;
+            if (v > 0) v += WardrobeSystem.GetInteractionBonus("feed") + AccessorySystem.GetInteractionBonus("feed");
+            Program.CountAndAchieve("cnt_gift", 10, "gift_10");
             if (v > 0)
             {
                 Program.haogan.change(v, true);

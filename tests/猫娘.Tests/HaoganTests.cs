@@ -30,6 +30,19 @@ namespace 猫娘.Tests
         }
 
         [Fact]
+        public void ASavedMoodCountsFromTheFirstCommandAfterARestart()
+        {
+            using (var g = new GameRun())
+            {
+                g.Console("nya value 40");
+                File.AppendAllText(g.DataPath(Constants.MarkerFile), "\r\nmood_current=Angry\r\nmood_timer=5");
+                string o = g.Console(GameRun.Text("cmd_status"), GameRun.Text("cmd_pet"));
+                Assert.Contains("(>`~<) " + GameRun.Text("mood_name_angry"), o);
+                Assert.True(Saved(g) <= 41, "a pet in an angry mood gave " + (Saved(g) - 40)); // kitten +1, double day +1, angry -2
+            }
+        }
+
+        [Fact]
         public void DayEndTellsTheDayStoriesCountsAnniversariesAndOffersTheBranch()
         {
             using (var g = new GameRun())

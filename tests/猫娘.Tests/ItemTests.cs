@@ -105,6 +105,25 @@ namespace 猫娘.Tests
         }
 
         [Fact]
+        public void AGiftCountsAndTheFeedingOutfitAndAccessoryAddTheirBonus()
+        {
+            Fresh();
+            var it = Program.item;
+            Program.haogan.value(100);
+            it.getitem(0, 2);
+            int gifts = MarkerManager.GetInt("cnt_gift", 0);
+            it.useitem(0, 1);
+            Assert.Equal(102, Program.haogan.get());
+            MarkerManager.Set("dress_current", "maid");
+            MarkerManager.Set("acc_current", "acc_glasses");
+            it.useitem(0, 1);
+            MarkerManager.Remove("dress_current");
+            MarkerManager.Remove("acc_current");
+            Assert.Equal(102 + 2 + 2 + 1, Program.haogan.get());
+            Assert.Equal(gifts + 2, MarkerManager.GetInt("cnt_gift", 0));
+        }
+
+        [Fact]
         public void SaveLoadKeepsCountsAndAnOldShortSaveIsMigrated()
         {
             Fresh();
