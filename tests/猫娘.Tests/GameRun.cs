@@ -57,7 +57,7 @@ namespace 猫娘.Tests
                 var stdin = new StreamWriter(p.StandardInput.BaseStream, new UTF8Encoding(false));
                 foreach (string line in input) stdin.Write(line + "\n");
                 stdin.Close();
-                // A restart leaves a child holding the pipe: wait for the output to end, not just this process.
+                // Wait for the output to end (a restarted game holds the pipe too), then for this process.
                 if (!output.Wait(90000)) { try { p.Kill(); } catch { } throw new TimeoutException("game did not finish: " + args); }
                 p.WaitForExit(10000);
                 return output.Result + err.Result;
