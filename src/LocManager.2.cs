@@ -101,23 +101,28 @@ namespace 猫娘
             {
                 pos = SkipTo(obj, pos, '"');
                 if (pos >= obj.Length) break;
-                int kEnd = obj.IndexOf('"', pos + 1);
+                int kEnd = FindQuote(obj, pos + 1);
                 if (kEnd < 0) break;
                 string key = obj.Substring(pos + 1, kEnd - pos - 1);
                 pos = kEnd + 1;
 
                 pos = SkipTo(obj, pos, '"');
                 if (pos >= obj.Length) break;
-                // A value ends at the very next quote, so a value holding an escaped quote is cut
-                // short there and the rest is rescanned as a new key.
-                int vEnd = obj.IndexOf('"', pos + 1);
+                int vEnd = FindQuote(obj, pos + 1);
                 if (vEnd < 0) break;
                 string value = obj.Substring(pos + 1, vEnd - pos - 1);
-                value = value.Replace("\\\\", "\u0001").Replace("\\\"", "\"").Replace("\\n", "\n").Replace("\u0001", "\\");
+                value = value.Replace("\\\\", "\u0001").Replace("\\\"", "\"").Replace("\\n", "\n").Replace("\\r", "\r").Replace("\\t", "\t").Replace("\u0001", "\\");
                 dict[key] = value;
                 pos = vEnd + 1;
             }
             return dict;
+        }
+
+        /// <summary>The closing quote of a string from pos on, or -1; a backslash skips the next character.</summary>
+        private static int FindQuote(string s, int pos)
+        {
+            while (pos < s.Length && s[pos] != '"') pos += s[pos] == '\\' ? 2 : 1;
+            return pos < s.Length ? pos : -1;
         }
 
         private static int SkipTo(string s, int pos, char ch)

@@ -127,9 +127,9 @@ namespace 猫娘
                 sb.Append("    \"");
                 sb.Append(key);
                 sb.Append("\": \"");
-                // Backslashes are doubled before newlines are escaped, so the backslash added for
-                // "\n" is not doubled again.
-                sb.Append(val.Replace("\\", "\\\\").Replace("\n", "\\n"));
+                // Backslashes are doubled first, so the backslashes added for quotes, "\n", "\r"
+                // and "\t" are not doubled again. Keys are written as they were read.
+                sb.Append(val.Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\n", "\\n").Replace("\r", "\\r").Replace("\t", "\\t"));
                 sb.Append("\"");
                 sb.AppendLine(comma);
             }

@@ -76,8 +76,8 @@ namespace 猫娘
                 // Keeps the 10 newest, dropping from the front where the oldest sit.
                 while (_memories.Count > 10)
                     _memories.RemoveAt(0);
+                Save();
             }
-            Save();
         }
 
         public static void RecordTravel(string locationId)

@@ -32,6 +32,10 @@ namespace 猫娘
             _loaded = true;
             string data = SaveHelper.LoadEncrypted("save/npcs.nyasave");
             for (int i = 0; i < NpcIds.Length; i++) _npcs[i] = new NpcData();
+            // The current visitor and the stays left come from markers and are not stored in
+            // npcs.nyasave, so they are restored even when that file is missing or empty.
+            _currentVisitor = MarkerManager.Get("npc_visiting");
+            _visitorStays = MarkerManager.GetInt("npc_stays", 0);
             if (string.IsNullOrEmpty(data)) return;
             string[] lines = data.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             foreach (string line in lines)
@@ -49,11 +53,6 @@ namespace 猫娘
                     LastVisitDay = int.TryParse(p[3], out d) ? d : 0
                 };
             }
-            // The current visitor and the stays left come from markers and are not stored in
-            // npcs.nyasave. So they are only restored on the first Load, even when the save file
-            // is missing or empty, and that case returns early before these lines.
-            _currentVisitor = MarkerManager.Get("npc_visiting");
-            _visitorStays = MarkerManager.GetInt("npc_stays", 0);
         }
 
         private static void Save()

@@ -1400,13 +1400,13 @@ namespace 猫娘
             if (int.TryParse(idStr, out int idx))
             {
                 item.useitem(idx, 1);
+                TaskManager.OnAction("use");
+                if (isFeed) TaskManager.OnAction("feed");
             }
             else
             {
                 ConsoleHelper.WriteCat(LocManager.Get("ui_use_fail", master));
             }
-            TaskManager.OnAction("use");
-            if (isFeed) TaskManager.OnAction("feed");
         }
 
         private static void DoRegister()
@@ -2034,7 +2034,7 @@ namespace 猫娘
             {
                 int itemId = rand.Next(0, 8);
                 item.getitem(itemId, 1); item.saveitemquantity();
-                msg = LocManager.Get("gacha_rare", LocManager.Get($"item_name_{itemId}"));
+                msg = LocManager.Get("gacha_normal", LocManager.Get($"item_name_{itemId}"));
             }
             else if (roll < 65) // 普通道具 35%
             {

@@ -235,6 +235,8 @@ namespace 猫娘
         {
             // _itemPrices is indexed by item id, not shop id, so it covers ids 0-30 (31 entries).
             if (itemId < 0 || itemId >= _itemPrices.Length) return false;
+            // As in Buy, a quantity below 1 is bumped to 1.
+            if (qty < 1) qty = 1;
             // Items 16 and 24 can never be sold.
             if (itemId == 16 || itemId == 24) { ConsoleHelper.WriteCat(LocManager.Get("sell_cannot")); ConsoleHelper.WriteLine(); return false; }
             if (item.quantity == null || itemId >= item.quantity.Length) return false;

@@ -136,9 +136,9 @@ namespace 猫娘
         public static void Save()
         {
             var sb = new StringBuilder();
-            // Uses the current game day so that loading on the same day does not reshuffle the
-            // daily quests.
-            sb.AppendLine("day=" + (Program.days?.day ?? _day));
+            // Stores the day the daily quests were drawn for, so loading on that day does not
+            // reshuffle them and loading on a later day does.
+            sb.AppendLine("day=" + _day);
             foreach (var q in _daily)
                 sb.AppendLine($"{q.Id}|{q.Goal}|{q.Progress}|{q.Reward}{(q.Claimed?"|c":"")}");
             foreach (var q in _once)

@@ -69,7 +69,7 @@ namespace 猫娘
                     if (fn == "lang.dat" || fn == "lang.json" || fn.StartsWith("slot_")) continue;
                     string dest = System.IO.Path.Combine(newDir, fn);
                     try { System.IO.File.Move(file, dest); }
-                    catch { if (!System.IO.File.Exists(dest)) System.IO.File.Copy(file, dest); }
+                    catch { try { if (!System.IO.File.Exists(dest)) System.IO.File.Copy(file, dest); } catch { } }
                 }
             }
 
@@ -89,7 +89,7 @@ namespace 猫娘
             {
                 string dest = System.IO.Path.Combine(destDir, System.IO.Path.GetFileName(file));
                 try { System.IO.File.Move(file, dest); }
-                catch { if (!System.IO.File.Exists(dest)) System.IO.File.Copy(file, dest); }
+                catch { try { if (!System.IO.File.Exists(dest)) System.IO.File.Copy(file, dest); } catch { } }
             }
             foreach (string dir in System.IO.Directory.GetDirectories(sourceDir))
             {

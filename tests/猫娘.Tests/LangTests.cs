@@ -33,13 +33,16 @@ namespace 猫娘.Tests
                 Assert.Contains("\"cmd_pet\"", File.ReadAllText(Path.Combine(g.Dir, "猫娘的小本本", "lang_zh.json")));
 
                 string ext = Path.Combine(g.Dir, "mine.json");
-                File.WriteAllText(ext, "{\"zh\": {\"ui_welcome_banner\": \"自定义横幅喵\"}}", Encoding.UTF8);
+                File.WriteAllText(ext, "{\"zh\": {\"ui_welcome_banner\": \"自定义\\\"横幅\\\"\\t喵\"}}", Encoding.UTF8);
                 o = g.Console("nya lang load nope.json", "nya lang load " + ext);
                 Assert.Contains("Lang fail: ", o);
-                Assert.Contains("自定义横幅喵", o.Substring(o.LastIndexOf("Lang loaded")));
+                Assert.Contains("自定义\"横幅\"\t喵", o.Substring(o.LastIndexOf("Lang loaded")));
+                g.Console("nya export");
+                Assert.Contains("\"ui_welcome_banner\": \"自定义\\\"横幅\\\"\\t喵\"",
+                    File.ReadAllText(Path.Combine(g.Dir, "猫娘的小本本", "lang_zh.json")));
                 Assert.Contains("Lang: " + ext, g.Console("nya lang path"));
                 o = g.Console("nya lang reset");
-                Assert.DoesNotContain("自定义横幅喵", o.Substring(o.LastIndexOf("Lang: (built-in)")));
+                Assert.DoesNotContain("自定义", o.Substring(o.LastIndexOf("Lang: (built-in)")));
             }
         }
 
