@@ -33,7 +33,7 @@ namespace 猫娘
             // The flag is set before reading, so the file is read only once per run, even when it
             // is empty.
             if (_loaded) return; _loaded = true;
-            string data = SaveHelper.LoadEncrypted("save/garden.nyasave");
+            string data = SaveHelper.LoadEncrypted(Constants.GardenFile);
             // The plots are reset to empty before parsing. A default Plot has PlantId 0, which
             // would read as the first plant. Save lines that are missing or malformed leave their
             // plots empty.
@@ -60,7 +60,7 @@ namespace 猫娘
             var sb = new StringBuilder();
             for (int i = 0; i < PlotCount; i++)
                 sb.AppendLine($"{i}|{_plots[i].PlantId}|{_plots[i].PlantedDay}|{_plots[i].WateredDays}|{(_plots[i].WateredToday ? 1 : 0)}");
-            SaveHelper.SaveEncrypted("save/garden.nyasave", sb.ToString());
+            SaveHelper.SaveEncrypted(Constants.GardenFile, sb.ToString());
         }
 
         /// <summary>经营日结算时调用：重置浇水状态</summary>
@@ -117,8 +117,7 @@ namespace 猫娘
             // today.
             _plots[plotIdx] = new Plot { PlantId = seedId, PlantedDay = day, WateredDays = 0, WateredToday = false };
             Save();
-            string pn = LocManager.Get(PlantDefs[seedId].Item1);
-            ConsoleHelper.WriteSuccess(LocManager.Get("garden_planted", pn, plotIdx + 1));
+            ConsoleHelper.WriteSuccess(LocManager.Get("garden_planted", LocManager.Get(PlantDefs[seedId].Item1), plotIdx + 1));
             ConsoleHelper.WriteLine();
             Program.days.change_action(1);
             Program.days.save();
@@ -171,11 +170,11 @@ namespace 猫娘
             string name = LocManager.Get(def.Item1);
             int qty = def.Item4;
             // 季节匹配翻倍
-            int need = def.Item5;
+            int season = def.Item5;
             // CurrentSeason is zero-based and the plant season is one-based, so the enum is
             // shifted by 1. A season of 0 means any season and never doubles the yield; clover
             // always pays 50 coins.
-            if (need != 0 && (int)SeasonSystem.CurrentSeason + 1 == need)
+            if (season != 0 && (int)SeasonSystem.CurrentSeason + 1 == season)
                 qty *= 2;
             // An output item ID of -1 means the harvest pays coins instead of an item.
             if (def.Item3 == -1)
@@ -505,7 +504,7 @@ namespace 猫娘
             foreach (var r in Recipes)
                 if (!MarkerManager.Has("recipe_" + r.Id)) return;
             Program.achievements?.Unlock("cook_all");
-            // v3.4新食材制料理解锁
+            // 新食材制料理解锁
             var newRecipes = new[] { "fish_pancake", "cream_stew", "moonlight_tea", "cat_sushi", "honey_drop" };
             foreach (var n in newRecipes)
                 if (!MarkerManager.Has("recipe_" + n)) return;

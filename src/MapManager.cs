@@ -30,7 +30,7 @@ namespace 猫娘
 
         // ── Consume-in-scene: scene → cost
         // Format: scene, coins, affection, energy, hunger, snapshot?, random item?, (blessing?, label key)
-        private static readonly (string Scene, int Coins, int Aff, int Energy, int Hunger, bool Job, bool Item, (bool Bless, string Key) Extra)[] _sceneSpends = {
+        private static readonly (string Scene, int Coins, int Aff, int Energy, int Hunger, bool Snapshot, bool Item, (bool Bless, string Key) Extra)[] _sceneSpends = {
             ("home",        20, 3, 0,  30, false, false, (false, "spend_home")),
             ("park",         5, 1, 0,   0, false, false, (false, "spend_park")),
             ("street",      15, 3, 0,  20, false, false, (false, "spend_street")),
@@ -325,9 +325,9 @@ namespace 猫娘
             // places never unlocks them.
             if (Array.IndexOf(newPlaces, locationId) < 0) return;
             Program.achievements?.Unlock("new_place_first");
-            bool visited = true;
-            foreach (string np in newPlaces) { if (!MarkerManager.Has("visited_" + np)) visited = false; }
-            if (visited) Program.achievements?.Unlock("new_places_all");
+            bool allVisited = true;
+            foreach (string np in newPlaces) { if (!MarkerManager.Has("visited_" + np)) allVisited = false; }
+            if (allVisited) Program.achievements?.Unlock("new_places_all");
             bool allX3 = true;
             foreach (string np in newPlaces) { if (MarkerManager.GetInt("visit_count_" + np, 0) < 3) allX3 = false; }
             if (allX3) Program.achievements?.Unlock("new_places_allx3");
@@ -396,7 +396,7 @@ namespace 猫娘
             ConsoleHelper.WriteCat(LocManager.Get("spend_none")); ConsoleHelper.WriteLine();
         }
 
-        private static void DoSpend((string Scene, int Coins, int Aff, int Energy, int Hunger, bool Job, bool Item, (bool Bless, string Key) Extra) s)
+        private static void DoSpend((string Scene, int Coins, int Aff, int Energy, int Hunger, bool Snapshot, bool Item, (bool Bless, string Key) Extra) s)
         {
             // Both checks happen before anything is charged, so a refusal costs neither coins nor
             // an action.
@@ -416,9 +416,9 @@ namespace 猫娘
             // hotspring's 30 gives min(100, 115) = 100, and the excess is lost.
             if (s.Energy > 0) { int e = MarkerManager.GetInt("need_energy", 100); MarkerManager.Set("need_energy", Math.Min(100, e + s.Energy).ToString()); }
             if (s.Hunger > 0) { int h = MarkerManager.GetInt("need_hunger", 100); MarkerManager.Set("need_hunger", Math.Min(100, h + s.Hunger).ToString()); }
-            // The Job flag only controls a photo snapshot keyed "spend_<scene>". Only amusement
+            // The Snapshot flag only controls a photo snapshot keyed "spend_<scene>". Only amusement
             // and castle set it.
-            if (s.Job) PhotoAlbum.Snap("spend_" + s.Scene);
+            if (s.Snapshot) PhotoAlbum.Snap("spend_" + s.Scene);
             if (s.Item) Program.item?.randomgetitem(1);
             if (s.Extra.Bless) DoBlessing();
 

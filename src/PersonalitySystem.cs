@@ -3,7 +3,7 @@ using System;
 namespace 猫娘
 {
     /// <summary>
-    /// 性格养成系统（version beta 4.1.0）
+    /// 性格养成系统
     /// 在 6 种基础性格里选一种当「当前性格」，性格会影响猫娘回应池、
     /// 心情倾向、部分互动的亲密度与能量获得；也可以根据主人平时
     /// 怎么对待猫娘来「养」出合适的性格——累计某类互动明显领先后，
@@ -122,9 +122,8 @@ namespace 猫娘
             foreach (var p in _personalities)
             {
                 bool isCur = p.id == current;
-                var col = isCur ? ConsoleColor.Yellow : ConsoleColor.White;
                 ConsoleHelper.WriteColored(
-                    $"  [{p.id}] {p.emoji} {LocManager.Get(p.name)}", col);
+                    $"  [{p.id}] {p.emoji} {LocManager.Get(p.name)}", isCur ? ConsoleColor.Yellow : ConsoleColor.White);
                 if (isCur)
                 ConsoleHelper.WriteColored(
                     $"  [{LocManager.Get("person_current_tag")}]", ConsoleColor.Green);
@@ -251,7 +250,7 @@ namespace 猫娘
             }
         }
 
-        // ==================== 语调与口癖（version beta 4.1.0） ====================
+        // ==================== 语调与口癖 ====================
 
         /// <summary>当前说话语调</summary>
         public static string CurrentTone =>

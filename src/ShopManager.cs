@@ -90,7 +90,7 @@ namespace 猫娘
                 SaveHelper.DeleteFile(CoinsFileOld);
                 return;
             }
-            string data = SaveHelper.LoadEncrypted("save/coins.nyasave");
+            string data = SaveHelper.LoadEncrypted(Constants.CoinsFile);
             if (!string.IsNullOrEmpty(data))
             {
                 // A save that exists but does not parse leaves the balance at 0, not 20, and is
@@ -106,7 +106,7 @@ namespace 猫娘
 
         public static void SaveCoins()
         {
-            SaveHelper.SaveEncrypted("save/coins.nyasave", _coins.ToString());
+            SaveHelper.SaveEncrypted(Constants.CoinsFile, _coins.ToString());
         }
 
         public static int GetCoins() => _coins;
@@ -178,13 +178,13 @@ namespace 猫娘
             {
                 var r = Rewards[i];
                 bool claimed = MarkerManager.Has(r.Mark);
-                string nm = LocManager.Get(r.NameKey);
-                string ds = LocManager.Get(r.DescKey);
+                string name = LocManager.Get(r.NameKey);
+                string desc = LocManager.Get(r.DescKey);
                 // Green means claimed, white means affordable now, dark gray means not enough
                 // points yet.
-                ConsoleColor c = claimed ? ConsoleColor.Green : (pts >= r.Need ? ConsoleColor.White : ConsoleColor.DarkGray);
-                ConsoleHelper.WriteColored($"  [{i+1}] {nm} ({r.Need}点) ", c);
-                ConsoleHelper.WriteColoredLine(claimed ? LocManager.Get("reward_claimed") : ds, c);
+                ConsoleColor color = claimed ? ConsoleColor.Green : (pts >= r.Need ? ConsoleColor.White : ConsoleColor.DarkGray);
+                ConsoleHelper.WriteColored($"  [{i+1}] {name} ({r.Need}点) ", color);
+                ConsoleHelper.WriteColoredLine(claimed ? LocManager.Get("reward_claimed") : desc, color);
             }
             ConsoleHelper.WriteLine();
             ConsoleHelper.WriteColoredLine(LocManager.Get("reward_hint"), Constants.SystemColor);
@@ -316,16 +316,16 @@ namespace 猫娘
             }
 
             // With qty capped at 99 and the highest price 250, the total is at most 24750.
-            int tc = selected.Price * qty;
-            if (_coins < tc)
+            int totalCost = selected.Price * qty;
+            if (_coins < totalCost)
             {
-                ConsoleHelper.WriteCat(LocManager.Get("ui_shop_nocoins", Program.master, tc, tc - _coins));
+                ConsoleHelper.WriteCat(LocManager.Get("ui_shop_nocoins", Program.master, totalCost, totalCost - _coins));
                 ConsoleHelper.WriteLine();
                 return false;
             }
 
             // Coins are deducted and saved before the item is given.
-            _coins -= tc;
+            _coins -= totalCost;
             SaveCoins();
 
             Program.item.getitem(selected.ItemId, selected.Quantity * qty);
@@ -334,7 +334,7 @@ namespace 猫娘
             if (qty == 1)
                 ConsoleHelper.WriteSuccess(LocManager.Get("ui_shop_ok", selected.Name, _coins));
             else
-                ConsoleHelper.WriteSuccess(LocManager.Get("ui_shop_ok_bulk", selected.Name, qty, tc, _coins));
+                ConsoleHelper.WriteSuccess(LocManager.Get("ui_shop_ok_bulk", selected.Name, qty, totalCost, _coins));
             ConsoleHelper.WriteLine();
 
             // Runs after the purchase is committed, so shop-related tasks, achievements and the

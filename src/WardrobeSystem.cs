@@ -252,10 +252,10 @@ namespace 猫娘
             ConsoleHelper.WriteLine();
             ConsoleHelper.WriteColoredLine("  " + LocManager.Get("acc_buff_" + id), ConsoleColor.DarkGray);
             ConsoleHelper.WriteLine();
-            string cn = ComboName();
-            if (!string.IsNullOrEmpty(cn))
+            string comboKey = ComboName();
+            if (!string.IsNullOrEmpty(comboKey))
             {
-                ConsoleHelper.WriteColoredLine("  " + LocManager.Get("acc_combo_msg", LocManager.Get(cn)), ConsoleColor.Magenta);
+                ConsoleHelper.WriteColoredLine("  " + LocManager.Get("acc_combo_msg", LocManager.Get(comboKey)), ConsoleColor.Magenta);
                 ConsoleHelper.WriteLine();
                 Program.achievements?.Unlock("acc_combo");
             }
@@ -334,8 +334,8 @@ namespace 猫娘
             {
                 ConsoleHelper.WriteColored(LocManager.Get("accessory_current_label"), ConsoleColor.White);
                 ConsoleHelper.WriteColoredLine(LocManager.Get("acc_name_" + cur) + "  " + LocManager.Get("acc_buff_" + cur), ConsoleColor.Yellow);
-                string cn = ComboName();
-                if (!string.IsNullOrEmpty(cn)) ConsoleHelper.WriteColoredLine("  " + LocManager.Get("acc_combo_msg", LocManager.Get(cn)), ConsoleColor.Magenta);
+                string comboKey = ComboName();
+                if (!string.IsNullOrEmpty(comboKey)) ConsoleHelper.WriteColoredLine("  " + LocManager.Get("acc_combo_msg", LocManager.Get(comboKey)), ConsoleColor.Magenta);
             }
             else ConsoleHelper.WriteColoredLine(LocManager.Get("accessory_no_current"), ConsoleColor.DarkGray);
             ConsoleHelper.WriteLine();
