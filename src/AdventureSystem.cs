@@ -78,7 +78,7 @@ namespace 猫娘
             Program.ConsumeEnergy(10);
 
             ConsoleHelper.WriteLine();
-            ConsoleHelper.WriteColoredLine(LocManager.Get("adventure_floor", floor, MaxFloor), (ConsoleColor)Constants.HighlightColor);
+            ConsoleHelper.WriteColoredLine(LocManager.Get("adventure_floor", floor, MaxFloor), Constants.HighlightColor);
             ConsoleHelper.WriteLine();
 
             // Counts floors played across all runs, boss floors included, not finished runs.

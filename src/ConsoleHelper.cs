@@ -22,7 +22,7 @@ namespace 猫娘
 
         public static void WriteCat(string message)
         {
-            WriteColored("[" + (Program.name ?? "猫娘") + "] ", Constants.CatColor);
+            WriteColored("[" + (Program.name ?? Constants.DefaultName) + "] ", Constants.CatColor);
             WriteColoredLine(message, Constants.CatColor);
             OnCatSaid?.Invoke(message, Constants.CatColor);
         }

@@ -31,21 +31,20 @@ namespace 猫娘
                 // Move subdirectories that don't belong to other languages
                 foreach (string dir in System.IO.Directory.GetDirectories(BaseDataDir))
                 {
-                    string dn = System.IO.Path.GetFileName(dir);
-                    if (skipNames.Contains(dn) || dn.StartsWith("slot_")) continue;
-                    string dest = System.IO.Path.Combine(newDir, dn);
+                    string dirName = System.IO.Path.GetFileName(dir);
+                    if (skipNames.Contains(dirName) || dirName.StartsWith("slot_")) continue;
+                    string dest = System.IO.Path.Combine(newDir, dirName);
                     // The config folder is split: lang.dat, the language pack path and the server
                     // setting stay at the root and everything else moves. The root folder is
                     // removed only once it is empty, so it survives while they remain.
-                    if (dn == Constants.ConfigDir)
+                    if (dirName == Constants.ConfigDir)
                     {
                         System.IO.Directory.CreateDirectory(dest);
-                        foreach (string cf in System.IO.Directory.GetFiles(dir))
+                        foreach (string configFile in System.IO.Directory.GetFiles(dir))
                         {
-                            string cfn = System.IO.Path.GetFileName(cf);
-                            if (cfn == "lang.dat" || cfn == "lang_path.dat" || cfn == UpdateServerFile) continue;
-                            string cfDest = System.IO.Path.Combine(dest, cfn);
-                            try { System.IO.File.Move(cf, cfDest); }
+                            string configName = System.IO.Path.GetFileName(configFile);
+                            if (configName == "lang.dat" || configName == "lang_path.dat" || configName == UpdateServerFile) continue;
+                            try { System.IO.File.Move(configFile, System.IO.Path.Combine(dest, configName)); }
                             catch { }
                         }
                         try { if (System.IO.Directory.GetFiles(dir).Length == 0) System.IO.Directory.Delete(dir); }
@@ -63,11 +62,11 @@ namespace 猫娘
                 // Move root-level files that haven't been migrated
                 foreach (string file in System.IO.Directory.GetFiles(BaseDataDir))
                 {
-                    string fn = System.IO.Path.GetFileName(file);
+                    string fileName = System.IO.Path.GetFileName(file);
                     // Language selection files and save slots stay at the root, shared by every
                     // language folder.
-                    if (fn == "lang.dat" || fn == "lang.json" || fn.StartsWith("slot_")) continue;
-                    string dest = System.IO.Path.Combine(newDir, fn);
+                    if (fileName == "lang.dat" || fileName == "lang.json" || fileName.StartsWith("slot_")) continue;
+                    string dest = System.IO.Path.Combine(newDir, fileName);
                     try { System.IO.File.Move(file, dest); }
                     catch { try { if (!System.IO.File.Exists(dest)) System.IO.File.Copy(file, dest); } catch { } }
                 }
@@ -105,7 +104,7 @@ namespace 猫娘
                 typeof(Constants).Assembly)?.InformationalVersion
             ?? typeof(Constants).Assembly.GetName().Version.ToString();
         public static readonly int AppVersionInt = ToVersionInt(typeof(Constants).Assembly.GetName().Version);
-        private static string _dataDir = "猫娘的小本本";
+        private static string _dataDir = BaseDataDir;
         public static string DataDir => _dataDir;
         public const string SaveDir = "save";
         public const string ConfigDir = "config";
@@ -175,12 +174,12 @@ namespace 猫娘
         public const string UpdateServerFile = "update_server.dat";
         public static string ServerUrl(string url)
         {
-            string f = System.IO.Path.Combine(BaseDataDir, ConfigDir, UpdateServerFile);
-            string b = null;
-            try { if (System.IO.File.Exists(f)) b = System.IO.File.ReadAllText(f).Trim(); }
+            string path = System.IO.Path.Combine(BaseDataDir, ConfigDir, UpdateServerFile);
+            string baseUrl = null;
+            try { if (System.IO.File.Exists(path)) baseUrl = System.IO.File.ReadAllText(path).Trim(); }
             catch { }
-            if (string.IsNullOrEmpty(b)) return url;
-            return b.TrimEnd('/') + url.Substring(url.TrimEnd('/').LastIndexOf('/'));
+            if (string.IsNullOrEmpty(baseUrl)) return url;
+            return baseUrl.TrimEnd('/') + url.Substring(url.TrimEnd('/').LastIndexOf('/'));
         }
 
         public const string DefaultName = "猫娘";

@@ -278,11 +278,11 @@ namespace 猫娘
                 // never uses up that night's message.
                 if (!MarkerManager.CheckDaily("latenight")) return;
                 ConsoleHelper.WriteLine();
-                var llp = LocManager.Get("randevent_latenight").Split('|');
-                // The text must hold at least two '|'-separated parts, or reading llp[1] throws.
-                ConsoleHelper.WriteCat(llp[0]);
+                var lines = LocManager.Get("randevent_latenight").Split('|');
+                // The text must hold at least two '|'-separated parts, or reading lines[1] throws.
+                ConsoleHelper.WriteCat(lines[0]);
                 ConsoleHelper.WriteLine();
-                ConsoleHelper.WriteSystem(llp[1]);
+                ConsoleHelper.WriteSystem(lines[1]);
                 ConsoleHelper.WriteLine();
             }
         }

@@ -142,19 +142,19 @@ namespace 猫娘 {
             ConsoleHelper.WriteLine();
         }
 
-        public static void SetPrice(int p) {
-            ConsoleHelper.DebugLog("定价: " + p);
+        public static void SetPrice(int price) {
+            ConsoleHelper.DebugLog("定价: " + price);
             if (!CheckOpen())
                 return;
             // Price must lie in 3..20 inclusive.
-            if (p < MinPrice || p > MaxPrice)
+            if (price < MinPrice || price > MaxPrice)
             {
                 ConsoleHelper.WriteCat(LocManager.Get("nekoshop_price_bad", MinPrice, MaxPrice));
                 ConsoleHelper.WriteLine();
                 return;
             }
-            MarkerManager.Set("nekoshop_price", p.ToString());
-            ConsoleHelper.WriteSuccess(LocManager.Get("nekoshop_price_ok", p));
+            MarkerManager.Set("nekoshop_price", price.ToString());
+            ConsoleHelper.WriteSuccess(LocManager.Get("nekoshop_price_ok", price));
             ConsoleHelper.WriteLine();
         }
 
@@ -192,9 +192,9 @@ namespace 猫娘 {
                 sold = 0;
             var actualSold = sold;
             // 高定价使销量略降
-            if (Price > StockPerLevel)
+            if (Price > 10)
             {
-                double dropFactor = Math.Max(0.4, 1.0 - (Price - StockPerLevel) * 0.05);
+                double dropFactor = Math.Max(0.4, 1.0 - (Price - 10) * 0.05);
                 actualSold = (int)(actualSold * dropFactor);
             }
             // Units lost to the price drop stay in stock; only actualSold is removed below.
@@ -206,25 +206,24 @@ namespace 猫娘 {
                     earn = earn * 3 / 2;
             }
             // 随机事件
-            var evtType = _rand.Next(100);
+            var eventRoll = _rand.Next(100);
             string evtMsg = "";
-            if (evtType < 15)
+            if (eventRoll < 15)
             {
                 earn = earn * 3 / 2;
                 evtMsg = LocManager.Get("nekoshop_event_big");
             }
-            else if (evtType < 30)
+            else if (eventRoll < 30)
             {
                 earn = earn / 2;
                 evtMsg = LocManager.Get("nekoshop_event_bad");
             }
-            else if (evtType < 40)
+            else if (eventRoll < 40)
             {
                 MarkerManager.Set("nekoshop_nextbonus", "2");
                 evtMsg = LocManager.Get("nekoshop_event_buzz");
             }
-            var newStock = Stock - actualSold;
-            MarkerManager.Set("nekoshop_stock", newStock.ToString());
+            MarkerManager.Set("nekoshop_stock", (Stock - actualSold).ToString());
             ShopManager.SetCoins(ShopManager.GetCoins() + earn);
             var newEarn = Earn + earn;
             MarkerManager.Set("nekoshop_earn", newEarn.ToString());

@@ -79,7 +79,7 @@ namespace 猫娘
         {
             _daily.Clear();
             _once.Clear();
-            string data = SaveHelper.LoadEncrypted("save/tasks.nyasave");
+            string data = SaveHelper.LoadEncrypted(Constants.TaskFile);
             if (string.IsNullOrEmpty(data))
             {
                 InitOnce();
@@ -143,7 +143,7 @@ namespace 猫娘
                 sb.AppendLine($"{q.Id}|{q.Goal}|{q.Progress}|{q.Reward}{(q.Claimed?"|c":"")}");
             foreach (var q in _once)
                 sb.AppendLine($"{q.Id}|{q.Goal}|{q.Progress}|{q.Reward}{(q.Claimed?"|c":"")}");
-            SaveHelper.SaveEncrypted("save/tasks.nyasave", sb.ToString());
+            SaveHelper.SaveEncrypted(Constants.TaskFile, sb.ToString());
         }
 
         public static void RefreshDaily()
@@ -206,7 +206,7 @@ namespace 猫娘
             bool changed = false;
             string markerKey = "once_" + actionId;
             // Reference comparison to tell the one-time list from the daily one.
-            bool isOncePool = (object)list == (object)_once;
+            bool isOncePool = list == _once;
             for (int i = 0; i < list.Count; i++)
             {
                 var q = list[i];
@@ -259,7 +259,7 @@ namespace 猫娘
                 ConsoleHelper.WriteLine();
                 return;
             }
-            int d = 0;
+            int claimed = 0;
             for (int i = 0; i < _daily.Count; i++)
             {
                 var q = _daily[i];
@@ -269,10 +269,10 @@ namespace 猫娘
                 ConsoleHelper.WriteColored($"  {i+1}. ", ConsoleColor.DarkGray);
                 ConsoleHelper.WriteColored($"{name}  ", col);
                 ConsoleHelper.WriteColoredLine($"{status}  +{q.Reward} {LocManager.Get("shop_coin_unit")}", q.Claimed ? ConsoleColor.Green : ConsoleColor.DarkGray);
-                if (q.Claimed) d++;
+                if (q.Claimed) claimed++;
             }
             ConsoleHelper.WriteLine();
-            ConsoleHelper.WriteColoredLine(LocManager.Get("task_progress", d, _daily.Count), ConsoleColor.DarkGray);
+            ConsoleHelper.WriteColoredLine(LocManager.Get("task_progress", claimed, _daily.Count), ConsoleColor.DarkGray);
             ConsoleHelper.WriteLine();
         }
 

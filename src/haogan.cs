@@ -12,8 +12,8 @@ namespace 猫娘
         /// <summary>
         /// Static, so these are shared by all instances and filled by initialization.
         /// </summary>
-        private static string name = "猫娘";
-        private static string master = "主人";
+        private static string name = Constants.DefaultName;
+        private static string master = Constants.DefaultMaster;
 
         /// <summary>
         /// Program hooks Timer_Elapsed to this once at startup, so the timer is created here and
@@ -147,8 +147,7 @@ namespace 猫娘
         {
             // load reads these lines back by prefix. The Substring offsets 9 and 11 are the prefix
             // lengths.
-            string content = $"haogan = {_value}\r\ngamewins = {GameWins}";
-            SaveHelper.SaveEncrypted(Constants.AffectionFile, content);
+            SaveHelper.SaveEncrypted(Constants.AffectionFile, $"haogan = {_value}\r\ngamewins = {GameWins}");
         }
 
         public void load()

@@ -69,9 +69,9 @@ namespace 猫娘
             Array.Resize(ref description, n);
         }
 
-        public void setname(string n, int index)
+        public void setname(string itemName, int index)
         {
-            if (name != null && index >= 0 && index < name.Length) name[index] = n;
+            if (name != null && index >= 0 && index < name.Length) name[index] = itemName;
         }
 
         public void setdescription(int index, string text)
@@ -210,24 +210,24 @@ namespace 猫娘
             }
             quantity[index] -= count;
 
-            int v = (item_haogan_v != null && index < item_haogan_v.Length ? item_haogan_v[index] : 0) * count;
-            if (v > 0) v += WardrobeSystem.GetInteractionBonus("feed") + AccessorySystem.GetInteractionBonus("feed");
+            int affection = (item_haogan_v != null && index < item_haogan_v.Length ? item_haogan_v[index] : 0) * count;
+            if (affection > 0) affection += WardrobeSystem.GetInteractionBonus("feed") + AccessorySystem.GetInteractionBonus("feed");
             Program.CountAndAchieve("cnt_gift", 10, "gift_10");
-            if (v > 0)
+            if (affection > 0)
             {
-                Program.haogan.change(v, true);
-                ConsoleHelper.WriteCat(LocManager.Get("item_use_like", itemName, v));
+                Program.haogan.change(affection, true);
+                ConsoleHelper.WriteCat(LocManager.Get("item_use_like", itemName, affection));
             }
-            else if (v < 0)
+            else if (affection < 0)
             {
                 // 讨厌的物品算恶作剧
-                Program.haogan.change(-v, false);
-                ConsoleHelper.WriteCat(LocManager.Get("item_use_prank", itemName, -v));
-                int c = MarkerManager.GetInt("cnt_prank", 0) + count;
-                MarkerManager.Set("cnt_prank", c.ToString());
-                if (c >= 1) Program.achievements?.Unlock("prank_1");
-                if (c >= 5) Program.achievements?.Unlock("prank_5");
-                if (c >= 15) Program.achievements?.Unlock("prank_15");
+                Program.haogan.change(-affection, false);
+                ConsoleHelper.WriteCat(LocManager.Get("item_use_prank", itemName, -affection));
+                int pranks = MarkerManager.GetInt("cnt_prank", 0) + count;
+                MarkerManager.Set("cnt_prank", pranks.ToString());
+                if (pranks >= 1) Program.achievements?.Unlock("prank_1");
+                if (pranks >= 5) Program.achievements?.Unlock("prank_5");
+                if (pranks >= 15) Program.achievements?.Unlock("prank_15");
             }
             else
                 ConsoleHelper.WriteCat(LocManager.Get("item_use_plain", itemName));
@@ -271,10 +271,10 @@ namespace 猫娘
                     {
                         // 好运势：双倍好感、好心情、掉落提升、幸运日
                         int[] good = { 0, 1, 2, 8 };
-                        int f;
-                        lock (_randLock) { f = good[_rand.Next(good.Length)]; }
-                        Program.SetFortune(f);
-                        ConsoleHelper.WriteSuccess(LocManager.Get("item_box_fortune", LocManager.Get("fortune_" + f)));
+                        int fortune;
+                        lock (_randLock) { fortune = good[_rand.Next(good.Length)]; }
+                        Program.SetFortune(fortune);
+                        ConsoleHelper.WriteSuccess(LocManager.Get("item_box_fortune", LocManager.Get("fortune_" + fortune)));
                     }
                     break;
                 case 17:
