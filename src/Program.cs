@@ -29,7 +29,7 @@ namespace 猫娘
         private static string langOverride = null;         // -lang xx
 
         // CLI 参数
-        private static bool updata = true;
+        private static bool autoUpdate = true;
         public static AchievementManager achievements;
 
         // 每日运势
@@ -344,7 +344,7 @@ namespace 猫娘
                     // ---- 跳过更新 ----
                     case "-n":
                     case "n":
-                        updata = false;
+                        autoUpdate = false;
                         break;
                     case "MD5":
                         using (var sw = new StreamWriter("MD5.txt", false))
@@ -356,7 +356,7 @@ namespace 猫娘
                     case "debug":
                     case "-debug":
                         debug = true;
-                        updata = false;
+                        autoUpdate = false;
                         break;
                     // ---- 静默模式 ----
                     case "-s":
@@ -475,11 +475,11 @@ namespace 猫娘
             MarkerManager.MigrateFromFile("story_50.txt", "story_50");
 
             // 自动更新检查
-            if (updata) CheckUpdate();
+            if (autoUpdate) CheckUpdate();
 
             // 清理残留备份
-            string swpPath = Assembly.GetExecutingAssembly().Location + ".bak";
-            if (File.Exists(swpPath)) File.Delete(swpPath);
+            string backupPath = Assembly.GetExecutingAssembly().Location + ".bak";
+            if (File.Exists(backupPath)) File.Delete(backupPath);
             ConsoleHelper.Sleep(100);
 
             // 天数系统
@@ -541,7 +541,7 @@ namespace 猫娘
 
         private static void InitItems()
         {
-            int n = 31;
+            int n = Constants.ItemCount;
 
             if (!item.loaditem())
             {
@@ -639,8 +639,7 @@ namespace 猫娘
         {
             if (!MarkerManager.CheckDaily("daily_fortune")) return;
 
-            var r = new Random();
-            dailyFortuneType = r.Next(0, 10);
+            dailyFortuneType = new Random().Next(0, 10);
             ConsoleHelper.DrawBox(LocManager.Get("fortune_title"), Constants.HighlightColor);
             ConsoleHelper.WriteColoredLine("  " + LocManager.Get($"fortune_{dailyFortuneType}"), Constants.CatColor);
             ConsoleHelper.DrawSeparator('─', 36, ConsoleColor.DarkGray);
@@ -1061,21 +1060,21 @@ namespace 猫娘
         private static void ProcessCommand(string cmd)
         {
             // ========== 带参数指令（先于精确匹配）==========
-            if (cmd.StartsWith(LocManager.Get("cmd_useitem") + " ")) { string _uiPrefix = LocManager.Get("cmd_useitem") + " "; DoUseItemById(cmd.Substring(_uiPrefix.Length).Trim()); return; }
-            if (cmd.StartsWith(LocManager.Get("cmd_feed") + " ")) { string _fiPrefix = LocManager.Get("cmd_feed") + " "; DoUseItemById(cmd.Substring(_fiPrefix.Length).Trim(), isFeed: true); return; }
+            if (cmd.StartsWith(LocManager.Get("cmd_useitem") + " ")) { DoUseItemById(cmd.Substring(LocManager.Get("cmd_useitem").Length + 1).Trim()); return; }
+            if (cmd.StartsWith(LocManager.Get("cmd_feed") + " ")) { DoUseItemById(cmd.Substring(LocManager.Get("cmd_feed").Length + 1).Trim(), isFeed: true); return; }
             if (cmd.StartsWith(LocManager.Get("cmd_buy") + " ")) { DoBuy(cmd); return; }
             // 出售道具：出售 <物品ID> [数量]
             if (cmd.StartsWith("出售 ") || cmd.StartsWith("sell "))
             {
-                var sp = cmd.Substring(cmd.IndexOf(' ') + 1).Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-                if (sp.Length >= 1 && int.TryParse(sp[0], out int sid))
+                var sellArgs = cmd.Substring(cmd.IndexOf(' ') + 1).Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                if (sellArgs.Length >= 1 && int.TryParse(sellArgs[0], out int sellId))
                 {
-                    int sn = sp.Length >= 2 && int.TryParse(sp[1], out int sq) ? Math.Min(sq, 99) : 1;
-                    ShopManager.SellItem(sid, sn);
+                    int sellCount = sellArgs.Length >= 2 && int.TryParse(sellArgs[1], out int parsedCount) ? Math.Min(parsedCount, 99) : 1;
+                    ShopManager.SellItem(sellId, sellCount);
                 }
                 return;
             }
-            if (cmd.StartsWith(LocManager.Get("cmd_go") + " ") || cmd.StartsWith(LocManager.Get("cmd_goto") + " ")) { string _goPrefix = LocManager.Get("cmd_go") + " "; MapManager.Travel(cmd.StartsWith(_goPrefix) ? cmd.Substring(_goPrefix.Length).Trim() : cmd.Substring(LocManager.Get("cmd_goto").Length + 1).Trim()); return; }
+            if (cmd.StartsWith(LocManager.Get("cmd_go") + " ") || cmd.StartsWith(LocManager.Get("cmd_goto") + " ")) { string goPrefix = LocManager.Get("cmd_go") + " "; MapManager.Travel(cmd.StartsWith(goPrefix) ? cmd.Substring(goPrefix.Length).Trim() : cmd.Substring(LocManager.Get("cmd_goto").Length + 1).Trim()); return; }
 
             // ---- 花园 ----
             if (cmd.StartsWith("plant ") || cmd.StartsWith("种植 "))
@@ -1092,16 +1091,16 @@ namespace 猫娘
             }
             if (cmd.StartsWith("chat ") || cmd.StartsWith("与") && !cmd.EndsWith("玩耍"))
             {
-                string name = cmd.Substring(cmd.IndexOf(' ') + 1).Trim();
-                if (name.EndsWith("聊天")) name = name.Substring(0, name.Length - 2).Trim();
-                NpcVisitor.Chat(name);
+                string npcName = cmd.Substring(cmd.IndexOf(' ') + 1).Trim();
+                if (npcName.EndsWith("聊天")) npcName = npcName.Substring(0, npcName.Length - 2).Trim();
+                NpcVisitor.Chat(npcName);
                 return;
             }
             if (cmd.StartsWith("play ") || cmd.StartsWith("玩耍 ") || cmd.StartsWith("与") && cmd.EndsWith("玩耍"))
             {
-                string name = cmd.Substring(cmd.IndexOf(' ') + 1).Trim();
-                if (name.StartsWith("与") && name.EndsWith("玩耍")) name = name.Substring(1, name.Length - 3).Trim();
-                NpcVisitor.Play(name);
+                string npcName = cmd.Substring(cmd.IndexOf(' ') + 1).Trim();
+                if (npcName.StartsWith("与") && npcName.EndsWith("玩耍")) npcName = npcName.Substring(1, npcName.Length - 3).Trim();
+                NpcVisitor.Play(npcName);
                 return;
             }
             if (cmd.StartsWith("送") || cmd.StartsWith("gift "))
@@ -1267,8 +1266,7 @@ namespace 猫娘
             bonus += WardrobeSystem.GetInteractionBonus("pet");
             bonus += AccessorySystem.GetInteractionBonus("pet");
             bonus += PersonalitySystem.GetInteractionBonus("pet");
-            int moodMod = MoodSystem.GetAffectionModifier();
-            int totalAffection = bonus + moodMod;
+            int totalAffection = bonus + MoodSystem.GetAffectionModifier();
             haogan.change(totalAffection >= 0 ? totalAffection : -totalAffection, totalAffection >= 0);
             haogan.save();
             days.change_action(1); days.save();
@@ -1295,8 +1293,7 @@ namespace 猫娘
             bonus += WardrobeSystem.GetInteractionBonus("hug");
             bonus += AccessorySystem.GetInteractionBonus("hug");
             bonus += PersonalitySystem.GetInteractionBonus("hug");
-            int moodMod = MoodSystem.GetAffectionModifier();
-            int totalAffection = bonus + moodMod;
+            int totalAffection = bonus + MoodSystem.GetAffectionModifier();
             haogan.change(totalAffection >= 0 ? totalAffection : -totalAffection, totalAffection >= 0);
             haogan.save();
             days.change_action(1); days.save();
@@ -1445,8 +1442,7 @@ namespace 猫娘
                         bonusText = LocManager.Get("sign_streak3", streak);
                     }
 
-                    string callerName = GetCallerName();
-                    ConsoleHelper.WriteSuccess(LocManager.Get("sign_ok", callerName, count) + bonusText);
+                    ConsoleHelper.WriteSuccess(LocManager.Get("sign_ok", GetCallerName(), count) + bonusText);
                     ConsoleHelper.WriteLine();
                     item.randomgetitem(1);
                     if (SkillTree.HasPerk("luck", 2)) bonusCoins += 5;
@@ -1458,8 +1454,7 @@ namespace 猫娘
                 }
                 else
                 {
-                    string callerName = GetCallerName();
-                    ConsoleHelper.WriteCat(LocManager.Get("sign_fail", callerName));
+                    ConsoleHelper.WriteCat(LocManager.Get("sign_fail", GetCallerName()));
                     ConsoleHelper.WriteLine();
                 }
             }
@@ -1640,17 +1635,17 @@ namespace 猫娘
             {
                 string count = SaveHelper.ReadFirstLine("save/register.dat");
                 string lastDate = SaveHelper.ReadFirstLine("save/register_last.dat");
-                string name = SaveHelper.FileExists("config/call.dat") ? SaveHelper.ReadAllText("config/call.dat")?.Trim() : "";
-                if (!string.IsNullOrEmpty(name))
-                    ConsoleHelper.WriteCat(LocManager.Get("nya_reg_info", name, count, lastDate));
+                string caller = SaveHelper.FileExists("config/call.dat") ? SaveHelper.ReadAllText("config/call.dat")?.Trim() : "";
+                if (!string.IsNullOrEmpty(caller))
+                    ConsoleHelper.WriteCat(LocManager.Get("nya_reg_info", caller, count, lastDate));
                 else
                     ConsoleHelper.WriteCat(LocManager.Get("nya_reg_no_call", count, lastDate));
             }
             else
             {
-                string name = SaveHelper.FileExists("config/call.dat") ? SaveHelper.ReadAllText("config/call.dat")?.Trim() : "";
-                if (!string.IsNullOrEmpty(name))
-                    ConsoleHelper.WriteCat(LocManager.Get("nya_reg_none", name));
+                string caller = SaveHelper.FileExists("config/call.dat") ? SaveHelper.ReadAllText("config/call.dat")?.Trim() : "";
+                if (!string.IsNullOrEmpty(caller))
+                    ConsoleHelper.WriteCat(LocManager.Get("nya_reg_none", caller));
                 else
                     ConsoleHelper.WriteCat(LocManager.Get("nya_reg_no_call_none"));
             }
@@ -1774,8 +1769,8 @@ namespace 猫娘
             ConsoleHelper.DrawSeparator('*', 36, ConsoleColor.Magenta);
             ConsoleHelper.WriteColoredLine(LocManager.Get("mbday_title", master), ConsoleColor.Magenta);
             ConsoleHelper.WriteLine();
-            var r = LocManager.GetList("mbday_lines");
-            foreach (var l in r)
+            var lines = LocManager.GetList("mbday_lines");
+            foreach (var l in lines)
                 ConsoleHelper.WriteCat(l.Replace("{0}", name).Replace("{1}", master));
             ConsoleHelper.WriteLine();
             item.randomgetitem(3);
@@ -1791,7 +1786,7 @@ namespace 猫娘
         {
             if (int.TryParse(cmd.Substring(9).Trim(), out int val))
             {
-                val = Math.Max(0, Math.Min(val, 999)); // 范围钳制 0~999
+                val = Math.Max(0, Math.Min(val, Constants.MaxAffection)); // 范围钳制 0~999
                 haogan.value(val);
                 haogan.save();
                 ConsoleHelper.UpdateTitle();
@@ -1915,11 +1910,11 @@ namespace 猫娘
                 ConsoleHelper.WriteColored(LocManager.Get("status_title_label"), ConsoleColor.White);
                 ConsoleHelper.WriteColoredLine($"[{title}]", ConsoleColor.Magenta);
             }
-            int am = haogan.get();
+            int aff = haogan.get();
             ConsoleHelper.WriteColored(LocManager.Get("status_affection"), ConsoleColor.White);
             ConsoleHelper.WriteColoredLine(
-                $"{am}/999  [{GetAffectionBar(am)}]",
-                ConsoleHelper.GetAffectionColor(am));
+                $"{aff}/{Constants.MaxAffection}  [{GetAffectionBar(aff)}]",
+                ConsoleHelper.GetAffectionColor(aff));
             ConsoleHelper.WriteColored(LocManager.Get("status_mood"), ConsoleColor.White);
             ConsoleHelper.WriteColoredLine(MoodSystem.Emoji + " " + MoodSystem.MoodName
                 + (string.IsNullOrEmpty(MoodSystem.Reason) ? "" : " (" + MoodSystem.Reason + ")"),
@@ -1955,7 +1950,7 @@ namespace 猫娘
                 string artKey = GrowthStage.GetCatArtKey();
                 artLines = LocManager.GetList(artKey);
                 if (artLines.Length == 0 || artLines[0] == artKey) // fallback
-                    artLines = LocManager.GetList("cat_art_" + GetCatArtTier(am));
+                    artLines = LocManager.GetList("cat_art_" + GetCatArtTier(aff));
             }
             foreach (var l in artLines)
                 ConsoleHelper.WriteColoredLine(l, artColor);
@@ -1978,8 +1973,7 @@ namespace 猫娘
 
         private static string GetAffectionBar(int value)
         {
-            int max = 999;
-            int bars = (int)((double)value / max * 20);
+            int bars = (int)((double)value / Constants.MaxAffection * 20);
             if (bars > 20) bars = 20;
             string bar = "";
             for (int i = 0; i < 20; i++)
@@ -1990,11 +1984,11 @@ namespace 猫娘
         private static void DoWhine()
         {
             ConsoleHelper.DebugLog("互动: whine(撒娇)");
-            int am = haogan.get();
+            int aff = haogan.get();
             string[] resp;
-            if (am >= 100)
+            if (aff >= 100)
                 resp = LocManager.GetList("whine_love");
-            else if (am >= 50)
+            else if (aff >= 50)
                 resp = LocManager.GetList("whine_happy");
             else
                 resp = LocManager.GetList("whine_shy");
@@ -2238,8 +2232,7 @@ namespace 猫娘
         private static void DoJoke()
         {
             ConsoleHelper.DebugLog("互动: joke(笑话)");
-            string parts = LocManager.Get("joke_lines");
-            var jokes = parts.Split('|');
+            var jokes = LocManager.Get("joke_lines").Split('|');
             ConsoleHelper.WriteCat(PersonalitySystem.Decorate(jokes[rand.Next(0, jokes.Length)].Replace("{0}", master).Replace("{1}", name)));
             ConsoleHelper.WriteLine();
             haogan.change(1 + PersonalitySystem.GetInteractionBonus("joke"), true);
@@ -2286,9 +2279,8 @@ namespace 猫娘
         // ---- 签到辅助: 计算连续签到天数 ----
         private static int CalcStreak(DateTime lastDate)
         {
-            string streakStr = SaveHelper.ReadFirstLine("save/streak.dat");
             int streak = 0;
-            int.TryParse(streakStr, out streak);
+            int.TryParse(SaveHelper.ReadFirstLine("save/streak.dat"), out streak);
 
             DateTime yesterday = DateTime.Now.AddDays(-1);
             if (lastDate.Year == yesterday.Year && lastDate.Month == yesterday.Month && lastDate.Day == yesterday.Day)
