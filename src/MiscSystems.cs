@@ -32,8 +32,8 @@ namespace 猫娘
                 Save();
             }
             string desc = LocManager.Get("photo_desc_" + photoId);
-            // LocManager.Get appears to echo the key back when no text exists; comparing against
-            // the key keeps a raw key from being printed as a caption.
+            // LocManager.Get returns the key itself when no text exists; comparing against the
+            // key keeps a raw key from being printed as a caption.
             if (!string.IsNullOrEmpty(desc) && desc != "photo_desc_" + photoId)
             {
                 ConsoleHelper.WriteColoredLine("  [拍] " + desc, ConsoleColor.DarkGray);
@@ -327,8 +327,7 @@ namespace 猫娘
             {
                 // A missing marker and a stored count of zero both mean the merchant is absent.
                 if (!MarkerManager.Has("merchant_countdown")) return false;
-                int left = MarkerManager.GetInt("merchant_countdown", 0);
-                return left > 0;
+                return MarkerManager.GetInt("merchant_countdown", 0) > 0;
             }
         }
 
@@ -393,11 +392,11 @@ namespace 猫娘
             };
             for (int i = 0; i < items.Length; i++)
             {
-                string nm = LocManager.Get(items[i][0]);
+                string itemName = LocManager.Get(items[i][0]);
                 // Prices are kept as strings in the table and parsed each time, so a non-numeric
                 // entry would throw here.
                 int price = int.Parse(items[i][1]);
-                ConsoleHelper.WriteColoredLine(LocManager.Get("merchant_item_fmt", i + 1, nm, price), ConsoleColor.Yellow);
+                ConsoleHelper.WriteColoredLine(LocManager.Get("merchant_item_fmt", i + 1, itemName, price), ConsoleColor.Yellow);
             }
             ConsoleHelper.WriteLine();
             ConsoleHelper.WriteColored(LocManager.Get("merchant_hint", LocManager.Get("cmd_buy")), Constants.SystemColor);
@@ -648,11 +647,11 @@ namespace 猫娘
                 ConsoleHelper.WriteColoredLine($"  [{f.Id}] {LocManager.Get(f.NameKey)} — {f.Price}c {(owned ? LocManager.Get("decor_done") : "")}", owned ? ConsoleColor.Green : ConsoleColor.White);
                 if (!owned)
                 {
-                    string b = "";
-                    if (f.ActionBonus > 0) b += LocManager.Get("decor_eff_action", f.ActionBonus) + " ";
-                    if (f.AffBonus > 0) b += LocManager.Get("decor_eff_aff", f.AffBonus) + " ";
-                    if (f.CoinBonus > 0) b += LocManager.Get("decor_eff_coin", f.CoinBonus);
-                    ConsoleHelper.WriteColoredLine("      " + b, ConsoleColor.DarkGray);
+                    string effects = "";
+                    if (f.ActionBonus > 0) effects += LocManager.Get("decor_eff_action", f.ActionBonus) + " ";
+                    if (f.AffBonus > 0) effects += LocManager.Get("decor_eff_aff", f.AffBonus) + " ";
+                    if (f.CoinBonus > 0) effects += LocManager.Get("decor_eff_coin", f.CoinBonus);
+                    ConsoleHelper.WriteColoredLine("      " + effects, ConsoleColor.DarkGray);
                 }
             }
             ConsoleHelper.WriteLine();
@@ -665,14 +664,14 @@ namespace 猫娘
             bool tower = Has("tower"), cushion = Has("cushion"), light = Has("light"),
                  wall = Has("wall"), window = Has("window"), scratch = Has("scratch");
             // Unowned pieces keep placeholders so the box lines stay roughly the same width.
-            string wl = wall ? "[画]" : "   ", wr = window ? "[窗]" : "[ ]";
-            string t1 = tower ? " [猫爬架]" : "";
-            string l1 = light ? "  [☆]" : "  [ ]";
-            string c1 = cushion ? "[垫]" : "[ ]";
-            string s1 = scratch ? "[抓板]" : "[   ]";
+            string wallArt = wall ? "[画]" : "   ", windowArt = window ? "[窗]" : "[ ]";
+            string towerArt = tower ? " [猫爬架]" : "";
+            string lightArt = light ? "  [☆]" : "  [ ]";
+            string cushionArt = cushion ? "[垫]" : "[ ]";
+            string scratchArt = scratch ? "[抓板]" : "[   ]";
             return new[] {
-                "  ┌────" + wr + "──" + wl + "──┐" + t1,
-                "  │  " + c1 + "  " + l1 + "  " + s1 + "  │",
+                "  ┌────" + windowArt + "──" + wallArt + "──┐" + towerArt,
+                "  │  " + cushionArt + "  " + lightArt + "  " + scratchArt + "  │",
                 "  └──────────────┘",
             };
         }
@@ -696,7 +695,7 @@ namespace 猫娘
         private static bool _loaded;
 
         /// <summary>
-        /// This table is not read by the methods shown; the skill index comes from SkillForAction.
+        /// This table is not read; the skill index comes from SkillForAction.
         /// </summary>
         private static readonly (string, int)[] _actionXp = {
             ("charm", 1), ("sport", 1), ("cook", 1), ("sense", 1), ("luck", 1)

@@ -423,7 +423,7 @@ namespace 猫娘
                         haogan.save();
                         RecordWin();
                         Program.achievements?.Unlock("memory_clear");
-                        int rK = 15; if (Program.IsLuckyDay()) rK *= 2; ShopManager.AddCoins(rK);
+                        int rewardKan = 15; if (Program.IsLuckyDay()) rewardKan *= 2; ShopManager.AddCoins(rewardKan);
                         // 全通奖：随机一个物品
                         Program.item.randomgetitem(1);
                     }
@@ -543,8 +543,8 @@ namespace 猫娘
                 if (s < spins)
                 {
                     ConsoleHelper.WriteSystem(LocManager.Get("game_slot_continue"));
-                    string? it = Ui.ReadLine();
-                    if (it == LocManager.Get("game_exit"))
+                    string? input = Ui.ReadLine();
+                    if (input == LocManager.Get("game_exit"))
                     {
                         ConsoleHelper.WriteCat(LocManager.Get("game_slot_exit", master));
                         ConsoleHelper.WriteLine();
@@ -707,20 +707,18 @@ namespace 猫娘
                 ConsoleHelper.WriteLine();
                 ConsoleHelper.Sleep(300);
 
-                // The counters in this game are swapped relative to their names. A higher player
-                // roll adds to catScore, and the final win check tests catScore, so "catScore"
-                // holds the player's round wins. Keep the two in step if either one is renamed.
+                // The score line lists the cat's round wins first, then the player's.
                 if (playerDice > catDice)
                 {
                     ConsoleHelper.WriteSuccess(LocManager.Get("game_dice_win_round"));
                     ConsoleHelper.WriteLine();
-                    catScore++;
+                    playerScore++;
                 }
                 else if (catDice > playerDice)
                 {
                     ConsoleHelper.WriteCat(LocManager.Get("game_dice_lose_round"));
                     ConsoleHelper.WriteLine();
-                    playerScore++;
+                    catScore++;
                 }
                 else
                 {
@@ -728,11 +726,11 @@ namespace 猫娘
                     ConsoleHelper.WriteLine();
                 }
 
-                ConsoleHelper.WriteColored(LocManager.Get("game_dice_score", playerScore, catScore), ConsoleColor.Cyan);
+                ConsoleHelper.WriteColored(LocManager.Get("game_dice_score", catScore, playerScore), ConsoleColor.Cyan);
                 ConsoleHelper.WriteLine();
             }
 
-            if (catScore >= 2)
+            if (playerScore >= 2)
             {
                 ConsoleHelper.WriteSuccess(LocManager.Get("game_dice_win"));
                 ConsoleHelper.WriteLine();
@@ -904,10 +902,10 @@ namespace 猫娘
                 {
                     // The marker is chosen by score tier and must match the thresholds above: 25,
                     // 15, 8 and 3. A miss (score 0) never sets a marker.
-                    string ft = fishScore >= 25 ? "fish_5" : fishScore >= 15 ? "fish_4" : fishScore >= 8 ? "fish_3" : "fish_2";
-                    if (!MarkerManager.Has(ft))
+                    string fishMarker = fishScore >= 25 ? "fish_5" : fishScore >= 15 ? "fish_4" : fishScore >= 8 ? "fish_3" : "fish_2";
+                    if (!MarkerManager.Has(fishMarker))
                     {
-                        MarkerManager.Set(ft, "1");
+                        MarkerManager.Set(fishMarker, "1");
                         ConsoleHelper.WriteSuccess(LocManager.Get("game_fish_new", fishName));
                         ConsoleHelper.WriteLine();
                     }
