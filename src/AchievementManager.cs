@@ -10,7 +10,7 @@ namespace 猫娘
         private List<Achievement> _achievements;
         private bool _checkingMeta;
 
-        private static string SaveFileName => "save/achievements.nyasave";
+        private static string SaveFileName => Constants.AchievementFile;
 
         public AchievementManager()
         {
@@ -358,9 +358,9 @@ namespace 猫娘
         private static int CountOwnedAccessories()
         {
             int owned = 0;
-            string[] acc = { "acc_bow", "acc_bell", "acc_pearl", "acc_star", "acc_tailbow", "acc_scarf", "acc_glasses", "acc_crown" };
-            foreach (string q in acc)
-                if (MarkerManager.Has("acc_owned_" + q)) owned++;
+            string[] accessoryIds = { "acc_bow", "acc_bell", "acc_pearl", "acc_star", "acc_tailbow", "acc_scarf", "acc_glasses", "acc_crown" };
+            foreach (string id in accessoryIds)
+                if (MarkerManager.Has("acc_owned_" + id)) owned++;
             return owned;
         }
 
@@ -379,7 +379,7 @@ namespace 猫娘
                 case "launch_10": { int v = MarkerManager.GetInt("cnt_launch", 0); return $"{v}/10"; }
                 case "launch_50": { int v = MarkerManager.GetInt("cnt_launch", 0); return $"{v}/50"; }
                 // When Program.haogan is null, this shows 0 wins instead of throwing.
-                case "game_10": { haogan s = Program.haogan; int g = (s != null) ? s.GameWins : 0; return $"{g}/10"; }
+                case "game_10": { int g = Program.haogan?.GameWins ?? 0; return $"{g}/10"; }
                 case "gacha_5": { int v = MarkerManager.GetInt("cnt_gacha", 0); return $"{v}/5"; }
                 case "shop_10": { int v = MarkerManager.GetInt("cnt_shop", 0); return $"{v}/10"; }
                 case "chat_20": { int v = MarkerManager.GetInt("cnt_chat", 0); return $"{v}/20"; }
@@ -508,7 +508,7 @@ namespace 猫娘
         /// </summary>
         public void CheckAffectionAchievements(int value)
         {
-            if (value >= 999) Unlock("affection_999");
+            if (value >= Constants.MaxAffection) Unlock("affection_999");
             if (value >= 500) Unlock("affection_500");
             if (value >= 200) Unlock("affection_200");
             if (value >= 100) Unlock("affection_100");

@@ -311,7 +311,7 @@ namespace 猫娘
             // This grants 5 of each item for at most the first 31 item slots. When the quantity
             // array is null, the count is 0 and no items are granted, but the coins are still
             // added.
-            int count = Math.Min(31, item.quantity?.Length ?? 0);
+            int count = Math.Min(Constants.ItemCount, item.quantity?.Length ?? 0);
             for (int i = 0; i < count; i++)
             {
                 Program.item.getitem(i, 5);

@@ -30,7 +30,7 @@ namespace 猫娘
         {
             if (_loaded) return;
             _loaded = true;
-            string data = SaveHelper.LoadEncrypted("save/npcs.nyasave");
+            string data = SaveHelper.LoadEncrypted(Constants.NpcFile);
             for (int i = 0; i < NpcIds.Length; i++) _npcs[i] = new NpcData();
             // The current visitor and the stays left come from markers and are not stored in
             // npcs.nyasave, so they are restored even when that file is missing or empty.
@@ -60,7 +60,7 @@ namespace 猫娘
             var sb = new System.Text.StringBuilder();
             for (int i = 0; i < NpcIds.Length; i++)
                 sb.AppendLine(i + "|" + _npcs[i].Friendship + "|" + _npcs[i].VisitCount + "|" + _npcs[i].LastVisitDay);
-            SaveHelper.SaveEncrypted("save/npcs.nyasave", sb.ToString());
+            SaveHelper.SaveEncrypted(Constants.NpcFile, sb.ToString());
         }
 
         public static void CheckAppear(int day)
@@ -152,18 +152,18 @@ namespace 猫娘
                         // Friendship runs from 0 to 100, so the level is 0..5. The label is capped
                         // at 4, which makes 80 and 100 show the same text. For example, 87 / 20 =
                         // 4.
-                        int lvL = _npcs[i].Friendship / 20;
-                        string lvN = LocManager.Get("friend_lv_" + Math.Min(lvL, 4));
-                        ConsoleHelper.WriteColoredLine("  " + GetNpcName(i) + " — " + lvN + " (" + LocManager.Get("visitor_visits", _npcs[i].VisitCount) + ")", ConsoleColor.DarkGray);
+                        int level = _npcs[i].Friendship / 20;
+                        string levelName = LocManager.Get("friend_lv_" + Math.Min(level, 4));
+                        ConsoleHelper.WriteColoredLine("  " + GetNpcName(i) + " — " + levelName + " (" + LocManager.Get("visitor_visits", _npcs[i].VisitCount) + ")", ConsoleColor.DarkGray);
                     }
                 }
                 ConsoleHelper.WriteLine();
                 return;
             }
             int idx = GetNpcIndex(_currentVisitor);
-            string name2 = GetNpcName(idx);
+            string name = GetNpcName(idx);
             string personality = LocManager.Get("npc_personality_" + NpcIds[idx]);
-            ConsoleHelper.DrawBox(name2, ConsoleColor.Magenta);
+            ConsoleHelper.DrawBox(name, ConsoleColor.Magenta);
             ConsoleHelper.WriteLine();
             ConsoleHelper.WriteColoredLine("  " + personality, ConsoleColor.DarkGray);
             ConsoleHelper.WriteColoredLine(LocManager.Get("visitor_stays", _visitorStays), ConsoleColor.Cyan);
@@ -180,12 +180,12 @@ namespace 猫娘
             for (int i = 0; i < NpcIds.Length; i++) if (_npcs[i].VisitCount == 0) { all = false; break; }
             if (all) Program.achievements?.Unlock("npc_all5");
             // 原有三角色成就兼容
-            bool orig = true;
+            bool firstThree = true;
             // The first three NPCs, tora, mike and shiro, form a separate, smaller set for the
             // older "visitor_all" achievement. Reordering NpcIds would change which NPCs count
             // toward it.
-            for (int i = 0; i < 3; i++) if (_npcs[i].VisitCount == 0) { orig = false; break; }
-            if (orig) Program.achievements?.Unlock("visitor_all");
+            for (int i = 0; i < 3; i++) if (_npcs[i].VisitCount == 0) { firstThree = false; break; }
+            if (firstThree) Program.achievements?.Unlock("visitor_all");
         }
 
         // ========== 与访客交互 ==========
@@ -262,8 +262,8 @@ namespace 猫娘
             item.quantity[itemId]--;
             Program.item?.saveitemquantity();
             // 送礼：稀有物品+10好感，中级+5，普通+3
-            int aff = itemId >= 20 ? 10 : itemId >= 10 ? 5 : 3;
-            _npcs[idx].Friendship = Math.Min(100, _npcs[idx].Friendship + aff);
+            int gain = itemId >= 20 ? 10 : itemId >= 10 ? 5 : 3;
+            _npcs[idx].Friendship = Math.Min(100, _npcs[idx].Friendship + gain);
             Save();
             ConsoleHelper.WriteCat(LocManager.Get("npc_gift_ok", GetNpcName(idx), LocManager.Get("item_name_" + itemId)));
             ConsoleHelper.WriteLine();
@@ -579,8 +579,8 @@ namespace 猫娘
                 case "weather": return WeatherIds.Length;
                 // The item count is every inventory slot with quantity above 0. It measures what
                 // is currently held, so it drops when items are used. Its length is not tied to
-                // this 31.
-                case "item": return 31; // 总道具种数
+                // ItemCount.
+                case "item": return Constants.ItemCount; // 总道具种数
                 case "dress": return DressIds.Length;
                 case "adventure": return AdventureIds.Length;
             }
@@ -596,7 +596,7 @@ namespace 猫娘
         private static int GetNpcVisitCount(int idx)
         {
             // 从 npcs.nyasave 读取访问次数
-            string data = SaveHelper.LoadEncrypted("save/npcs.nyasave");
+            string data = SaveHelper.LoadEncrypted(Constants.NpcFile);
             if (string.IsNullOrEmpty(data)) return 0;
             foreach (string line in data.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
             {
@@ -617,8 +617,8 @@ namespace 猫娘
                 done += CountCategory(c);
                 total += TotalCategory(c);
             }
-            // Integer division rounds down. For example, 40 of 91 is 43%. The total is 8 fish...
-            // namely 4+8+20+5+10+6+31+8+5 = 97 collection entries.
+            // Integer division rounds down. For example, 40 of 97 is 41%. The total is
+            // 4+8+20+5+10+6+31+8+5 = 97 collection entries.
             return total > 0 ? done * 100 / total : 0;
         }
 
