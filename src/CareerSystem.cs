@@ -97,14 +97,14 @@ namespace 猫娘 {
                 income += income * coinPct / 100;
 
             // 工作随机事件
-            var evtType = _rand.Next(100);
+            var roll = _rand.Next(100);
             string evtMsg = "";
-            if (evtType < 15)
+            if (roll < 15)
             {
                 income += income / 2;
                 evtMsg = LocManager.Get("career_event_bonus");
             }
-            else if (evtType < 30)
+            else if (roll < 30)
             {
                 // A failed job still pays at least 1 coin.
                 income = Math.Max(1, income / 2);

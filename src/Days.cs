@@ -13,8 +13,8 @@ namespace 猫娘
         /// <summary>
         /// Static, so these are shared by all instances and filled by initialization.
         /// </summary>
-        private static string name = "猫娘";
-        private static string master = "主人";
+        private static string name = Constants.DefaultName;
+        private static string master = Constants.DefaultMaster;
         private haogan haogan = Program.haogan;
         public static int MAX_ACTION => Constants.MaxAction + RoomDecor.DailyActionBonus;
         public int day;

@@ -3,7 +3,7 @@ using System;
 namespace 猫娘
 {
     /// <summary>
-    /// v4.0.3 新增 - 猫娘成长阶段系统
+    /// 猫娘成长阶段系统
     /// 第16/51/181天触发不可逆的成长，并发放阶段奖励
     /// </summary>
     public static class GrowthStage

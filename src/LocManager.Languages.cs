@@ -74,7 +74,7 @@ namespace 猫娘
             try { ParseJsonTo(File.ReadAllText(path, Encoding.UTF8), test); }
             catch (Exception e) { return e.Message; }
             if (test.Count == 0) return "no zh/en/ja section in " + path;
-            string f = Path.Combine("猫娘的小本本", LangPathFile);
+            string f = Path.Combine(Constants.BaseDataDir, LangPathFile);
             Directory.CreateDirectory(Path.GetDirectoryName(f));
             File.WriteAllText(f, Path.GetFullPath(path), Encoding.UTF8);
             return null;
@@ -82,7 +82,7 @@ namespace 猫娘
 
         public static void ResetExternalPath()
         {
-            string f = Path.Combine("猫娘的小本本", LangPathFile);
+            string f = Path.Combine(Constants.BaseDataDir, LangPathFile);
             if (File.Exists(f)) File.Delete(f);
         }
     }

@@ -152,7 +152,7 @@ namespace 猫娘
         {
             // Relative path, so the file lands under the current working directory, not the
             // executable folder.
-            string f = Path.Combine("猫娘的小本本", "config", "lang.dat");
+            string f = Path.Combine(Constants.BaseDataDir, Constants.ConfigDir, "lang.dat");
             string dir = Path.GetDirectoryName(f);
             if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
             if (!File.Exists(f)) return null;
@@ -162,7 +162,7 @@ namespace 猫娘
 
         private static void SaveLang(string lang)
         {
-            string f = Path.Combine("猫娘的小本本", "config", "lang.dat");
+            string f = Path.Combine(Constants.BaseDataDir, Constants.ConfigDir, "lang.dat");
             string dir = Path.GetDirectoryName(f);
             if (!Directory.Exists(dir)) Directory.CreateDirectory(dir);
             File.WriteAllText(f, lang, Encoding.UTF8);

@@ -12,7 +12,7 @@ namespace 猫娘
 
         public static string GetExternalPath()
         {
-            var txtPath = Path.Combine("猫娘的小本本", LangPathFile);
+            var txtPath = Path.Combine(Constants.BaseDataDir, LangPathFile);
             if (!File.Exists(txtPath)) return null;
             // A read error is treated like a missing file.
             try { return File.ReadAllText(txtPath, Encoding.UTF8).Trim(); }

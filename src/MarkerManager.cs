@@ -5,7 +5,7 @@ namespace 猫娘
 {
     public static class MarkerManager
     {
-        private const string MarkerFile = "markers.dat";
+        private const string MarkerFile = Constants.MarkerFile;
         private static Dictionary<string, string> _markers = new Dictionary<string, string>();
         private static readonly object _lock = new object();
 

@@ -3,7 +3,7 @@ using System;
 namespace 猫娘
 {
     /// <summary>
-    /// 货币与市场系统（version beta 4.1.0）
+    /// 货币与市场系统
     /// 养成铜币有了真正的去处。集市上有 6 种商品，价格每天波动，
     /// 手里的货品随时卖给猫换铜币，低价买进高价卖出就是赚钱。
     /// 季节对应的商品日常涨价 20%，鼓励跟着时节走。
@@ -38,10 +38,9 @@ namespace 猫娘
         /// <summary>当前价格（存在 marker 里的当日价）</summary>
         private static int GetPrice(string id)
         {
-            var g = Find(id);
             // Before the first RefreshDaily has stored a price, the base price from _goods is
             // used.
-            return MarkerManager.GetInt("market_price_" + id, g.price);
+            return MarkerManager.GetInt("market_price_" + id, Find(id).price);
         }
 
         /// <summary>季节对应的涨价幅度</summary>

@@ -31,7 +31,7 @@ namespace 猫娘
                 if (_loaded) return;
                 _loaded = true;
                 _memories = new List<Memory>();
-                string content = SaveHelper.LoadEncrypted("save/memories.nyasave");
+                string content = SaveHelper.LoadEncrypted(Constants.MemoryFile);
                 if (string.IsNullOrEmpty(content)) return;
                 foreach (var line in content.Split(new[] { '\r', '\n' },
                     StringSplitOptions.RemoveEmptyEntries))
@@ -59,7 +59,7 @@ namespace 猫娘
             var sb = new System.Text.StringBuilder();
             foreach (var m in _memories)
                 sb.AppendLine(m.Id + "|" + m.Value + "|" + m.DayRecorded);
-            SaveHelper.SaveEncrypted("save/memories.nyasave", sb.ToString());
+            SaveHelper.SaveEncrypted(Constants.MemoryFile, sb.ToString());
         }
 
         // ── Record ──

@@ -6,7 +6,7 @@ namespace 猫娘
     public static class ReplaySystem
     {
         // id, 名称key, 数据key
-        static readonly (string, string, string)[] _entries = new[]
+        static readonly (string id, string nameKey, string dataKey)[] _entries = new[]
         {
             ("storyline_ch1", "storyline_ch1_title", "storyline_ch1_intro"),
             ("storyline_ch2", "storyline_ch2_title", "storyline_ch2_intro"),
@@ -27,10 +27,10 @@ namespace 猫娘
             ("date_indoor", "date_title_indoor", "date_indoor_s1")
         };
 
-        static (string, string, string) Find(string id)
+        static (string id, string nameKey, string dataKey) Find(string id)
         {
-            foreach (var e in _entries) if (e.Item1 == id) return e;
-            // An empty tuple means not found. Log detects it by comparing Item1 with the requested
+            foreach (var e in _entries) if (e.id == id) return e;
+            // An empty tuple means not found. Log detects it by comparing its id with the requested
             // id.
             return ("", "", "");
         }
@@ -38,7 +38,7 @@ namespace 猫娘
         public static void Log(string id)
         {
             var e = Find(id);
-            if (e.Item1 != id) return;
+            if (e.id != id) return;
             // Only the first occurrence is recorded, so the stored date is when the moment was
             // first seen.
             if (!MarkerManager.Has("replay_" + id))
@@ -54,8 +54,8 @@ namespace 猫娘
             var list = new List<(string, string, string)>();
             foreach (var e in _entries)
             {
-                if (MarkerManager.Has("replay_" + e.Item1))
-                    list.Add((e.Item1, e.Item2, MarkerManager.Get("replay_" + e.Item1)));
+                if (MarkerManager.Has("replay_" + e.id))
+                    list.Add((e.id, e.nameKey, MarkerManager.Get("replay_" + e.id)));
             }
             return list;
         }
@@ -74,8 +74,8 @@ namespace 猫娘
             for (int i = 0; i < list.Count; i++)
             {
                 ConsoleHelper.WriteColored("  [" + (i + 1) + "] ", ConsoleColor.Cyan);
-                ConsoleHelper.WriteColored(LocManager.Get(list[i].Item2) + " ", ConsoleColor.White);
-                ConsoleHelper.WriteColoredLine(list[i].Item3, ConsoleColor.DarkGray);
+                ConsoleHelper.WriteColored(LocManager.Get(list[i].nameKey) + " ", ConsoleColor.White);
+                ConsoleHelper.WriteColoredLine(list[i].date, ConsoleColor.DarkGray);
             }
             ConsoleHelper.WriteLine();
             ConsoleHelper.WriteColoredLine(LocManager.Get("replay_hint"), Constants.SystemColor);
@@ -94,16 +94,16 @@ namespace 猫娘
                 ConsoleHelper.WriteLine();
                 return;
             }
-            var e = Find(list[number - 1].Item1);
+            var e = Find(list[number - 1].id);
             ConsoleHelper.WriteLine();
             ConsoleHelper.DrawSeparator('◆', 40, Constants.HighlightColor);
-            ConsoleHelper.WriteColoredLine("  " + LocManager.Get(e.Item2), Constants.HighlightColor);
+            ConsoleHelper.WriteColoredLine("  " + LocManager.Get(e.nameKey), Constants.HighlightColor);
             ConsoleHelper.WriteLine();
 
-            string[] lines = LocManager.GetList(e.Item3);
+            string[] lines = LocManager.GetList(e.dataKey);
             // If the returned list's first line equals the key itself, it is treated as missing
             // text rather than replayed.
-            if (lines.Length == 0 || lines[0] == e.Item3)
+            if (lines.Length == 0 || lines[0] == e.dataKey)
             {
                 ConsoleHelper.WriteSystem(LocManager.Get("replay_missing"));
                 ConsoleHelper.WriteLine();

@@ -71,7 +71,7 @@ namespace 猫娘
             File.WriteAllText(tempPath, content, Encoding.UTF8);
             try
             {
-                CryptoHelp.EncryptFile(tempPath, encPath, "nya~");
+                CryptoHelp.EncryptFile(tempPath, encPath, Constants.EncryptPassword);
             }
             finally
             {
@@ -90,7 +90,7 @@ namespace 猫娘
             string tempPath = Path.GetTempFileName();
             try
             {
-                CryptoHelp.DecryptFile(encPath, tempPath, "nya~");
+                CryptoHelp.DecryptFile(encPath, tempPath, Constants.EncryptPassword);
                 return File.ReadAllText(tempPath, Encoding.UTF8);
             }
             catch { return null; }
@@ -117,7 +117,7 @@ namespace 猫娘
 
         public static string SlotDir(int slot)
         {
-            return Path.Combine("猫娘的小本本", "slot_" + slot);
+            return Path.Combine(Constants.BaseDataDir, "slot_" + slot);
         }
 
         public static bool BackupToSlot(int slot)
@@ -150,7 +150,7 @@ namespace 猫娘
                 // The info line is pipe-separated: slot, label, day, affection, coins and time. A
                 // missing day or affection object is written as 0.
                 string summary = slot + "|槽位" + slot + "|" + day + "|" + aff + "|" + coin + "|" + DateTime.Now.ToString("yyyy-MM-dd HH:mm");
-                File.WriteAllText(Path.Combine("猫娘的小本本", "slot_" + slot + ".info"), summary);
+                File.WriteAllText(Path.Combine(Constants.BaseDataDir, "slot_" + slot + ".info"), summary);
                 return true;
             }
             catch { return false; }
@@ -190,7 +190,7 @@ namespace 猫娘
             {
                 string dir = SlotDir(slot);
                 if (Directory.Exists(dir)) Directory.Delete(dir, true);
-                string info = Path.Combine("猫娘的小本本", "slot_" + slot + ".info");
+                string info = Path.Combine(Constants.BaseDataDir, "slot_" + slot + ".info");
                 if (File.Exists(info)) File.Delete(info);
                 return true;
             }
@@ -199,7 +199,7 @@ namespace 猫娘
 
         public static string GetSlotInfo(int slot)
         {
-            string info = Path.Combine("猫娘的小本本", "slot_" + slot + ".info");
+            string info = Path.Combine(Constants.BaseDataDir, "slot_" + slot + ".info");
             if (File.Exists(info)) return File.ReadAllText(info);
             return null;
         }

@@ -209,7 +209,7 @@ namespace 猫娘 {
                 sw.Stop();
                 // Jump only counts presses under 250 ms, which is stricter than catch's 400 ms
                 // with the same timing setup.
-                if ((int)sw.ElapsedMilliseconds < 250)
+                if (sw.ElapsedMilliseconds < 250)
                     score++;
             }
             ConsoleHelper.WriteColoredLine(LocManager.Get("sport_jump_result", score), ConsoleColor.Yellow);
@@ -234,7 +234,7 @@ namespace 猫娘 {
                 var sw = Stopwatch.StartNew();
                 Ui.ReadLine(); // 等待玩家按键
                 sw.Stop();
-                if ((int)sw.ElapsedMilliseconds < 400)
+                if (sw.ElapsedMilliseconds < 400)
                     score++;
             }
             ConsoleHelper.WriteColoredLine(LocManager.Get("sport_catch_result", score), ConsoleColor.Yellow);

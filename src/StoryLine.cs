@@ -89,11 +89,11 @@ namespace 猫娘
                 for (int i = 0; i < opts.Length; i++)
                     ConsoleHelper.WriteColoredLine($"  [{i + 1}] {opts[i]}", ConsoleColor.White);
                 ConsoleHelper.WriteColored("> ", ConsoleColor.White);
-                var line = Ui.ReadLine()?.Trim();
+                var input = Ui.ReadLine()?.Trim();
                 int pick = 0;
                 // Empty, non-numeric or out-of-range input falls back to option 1 (pick 0), which
                 // counts as a friend choice.
-                if (int.TryParse(line, out int n) && n >= 1 && n <= opts.Length) pick = n - 1;
+                if (int.TryParse(input, out int n) && n >= 1 && n <= opts.Length) pick = n - 1;
 
                 // 第六章（永远）的选择不计入 love/friend 统计
                 if (chapter < 6)
@@ -110,9 +110,9 @@ namespace 猫娘
                 if (result.Length != 0 && !result[0].StartsWith("storyline_ch"))
                 {
                     ConsoleHelper.WriteLine();
-                    foreach (var line2 in result)
+                    foreach (var line in result)
                     {
-                        ConsoleHelper.WriteCat(line2.Replace("{0}", Program.name));
+                        ConsoleHelper.WriteCat(line.Replace("{0}", Program.name));
                         ConsoleHelper.WriteLine();
                         ConsoleHelper.Sleep(400);
                     }

@@ -5,7 +5,7 @@ namespace 猫娘
     public static class ThemeSystem
     {
         // id, 名称key, 猫色/主人色/系统色/错误色/成功色/亮色
-        static readonly (string, string, ConsoleColor, ConsoleColor, ConsoleColor, ConsoleColor, ConsoleColor, ConsoleColor)[] _themes = new[]
+        static readonly (string id, string nameKey, ConsoleColor cat, ConsoleColor master, ConsoleColor system, ConsoleColor error, ConsoleColor success, ConsoleColor highlight)[] _themes = new[]
         {
             ("default", "theme_name_default", ConsoleColor.Yellow, ConsoleColor.Cyan, ConsoleColor.Gray, ConsoleColor.Red, ConsoleColor.Green, ConsoleColor.Magenta),
             ("warm", "theme_name_warm", ConsoleColor.DarkYellow, ConsoleColor.DarkRed, ConsoleColor.DarkGray, ConsoleColor.Red, ConsoleColor.Green, ConsoleColor.Yellow),
@@ -19,13 +19,13 @@ namespace 猫娘
 
         static bool Exists(string id)
         {
-            foreach (var t in _themes) if (t.Item1 == id) return true;
+            foreach (var t in _themes) if (t.id == id) return true;
             return false;
         }
 
-        static (string, string, ConsoleColor, ConsoleColor, ConsoleColor, ConsoleColor, ConsoleColor, ConsoleColor) Find(string id)
+        static (string id, string nameKey, ConsoleColor cat, ConsoleColor master, ConsoleColor system, ConsoleColor error, ConsoleColor success, ConsoleColor highlight) Find(string id)
         {
-            foreach (var t in _themes) if (t.Item1 == id) return t;
+            foreach (var t in _themes) if (t.id == id) return t;
             return _themes[0];
         }
 
@@ -35,16 +35,16 @@ namespace 猫娘
             // back.
             if (!Exists(id)) id = "default";
             var t = Find(id);
-            Constants.CatColor = t.Item3;
-            Constants.MasterColor = t.Item4;
-            Constants.SystemColor = t.Item5;
-            Constants.ErrorColor = t.Item6;
-            Constants.SuccessColor = t.Item7;
-            Constants.HighlightColor = t.Item8;
-            MarkerManager.Set("theme_current", t.Item1);
+            Constants.CatColor = t.cat;
+            Constants.MasterColor = t.master;
+            Constants.SystemColor = t.system;
+            Constants.ErrorColor = t.error;
+            Constants.SuccessColor = t.success;
+            Constants.HighlightColor = t.highlight;
+            MarkerManager.Set("theme_current", t.id);
             // Load also goes through Apply, so the loaded theme counts as tried at startup, not
             // only after an explicit Switch.
-            MarkerManager.Set("theme_tried_" + t.Item1, "1");
+            MarkerManager.Set("theme_tried_" + t.id, "1");
         }
 
         public static void Load()
@@ -71,7 +71,7 @@ namespace 猫娘
         static bool AllTried()
         {
             foreach (var t in _themes)
-                if (!MarkerManager.Has("theme_tried_" + t.Item1)) return false;
+                if (!MarkerManager.Has("theme_tried_" + t.id)) return false;
             return true;
         }
 
@@ -93,9 +93,9 @@ namespace 猫娘
             string current = Current;
             foreach (var t in _themes)
             {
-                bool cur = t.Item1 == current;
+                bool cur = t.id == current;
                 string tag = cur ? " [*]" : "";
-                ConsoleHelper.WriteColored("  [" + t.Item1 + "] " + LocManager.Get(t.Item2) + tag, cur ? ConsoleColor.Yellow : ConsoleColor.White);
+                ConsoleHelper.WriteColored("  [" + t.id + "] " + LocManager.Get(t.nameKey) + tag, cur ? ConsoleColor.Yellow : ConsoleColor.White);
                 ConsoleHelper.WriteLine();
             }
             ConsoleHelper.WriteLine();

@@ -27,14 +27,14 @@ namespace 猫娘
                 return;
             }
             ConsoleHelper.WriteLine();
-            ConsoleHelper.DrawSeparator('♥', 40, (ConsoleColor)Constants.HighlightColor);
+            ConsoleHelper.DrawSeparator('♥', 40, Constants.HighlightColor);
             foreach (string line in LocManager.GetList("vow_date_lines"))
             {
                 ConsoleHelper.WriteCat(line.Replace("{0}", Program.name));
                 ConsoleHelper.WriteLine();
                 ConsoleHelper.Sleep(400);
             }
-            ConsoleHelper.DrawSeparator('♥', 40, (ConsoleColor)Constants.HighlightColor);
+            ConsoleHelper.DrawSeparator('♥', 40, Constants.HighlightColor);
             ConsoleHelper.WriteLine();
 
             // 15 to 30 coins on every date, plus a 40% chance of the extra item.
@@ -64,16 +64,16 @@ namespace 猫娘
                 ConsoleHelper.WriteLine();
                 ConsoleHelper.WriteColoredLine(LocManager.Get("vow_date_count", MarkerManager.GetInt("cnt_vow_date", 0)), ConsoleColor.White);
                 ConsoleHelper.WriteLine();
-                ConsoleHelper.WriteColoredLine(LocManager.Get("vow_interact_hint"), (ConsoleColor)Constants.SystemColor);
+                ConsoleHelper.WriteColoredLine(LocManager.Get("vow_interact_hint"), Constants.SystemColor);
             }
             else
             {
-                // 999 affection and 500 coins are the same thresholds Propose enforces. Keep the
+                // MaxAffection and 500 coins are the same thresholds Propose enforces. Keep the
                 // two in step.
-                ConsoleHelper.WriteColoredLine(LocManager.Get("vow_need_aff", affection, 999), affection >= 999 ? ConsoleColor.Green : ConsoleColor.White);
+                ConsoleHelper.WriteColoredLine(LocManager.Get("vow_need_aff", affection, Constants.MaxAffection), affection >= Constants.MaxAffection ? ConsoleColor.Green : ConsoleColor.White);
                 ConsoleHelper.WriteColoredLine(LocManager.Get("vow_need_coin", coins, 500), coins >= 500 ? ConsoleColor.Green : ConsoleColor.White);
                 ConsoleHelper.WriteLine();
-                ConsoleHelper.WriteColoredLine(LocManager.Get("vow_hint"), (ConsoleColor)Constants.SystemColor);
+                ConsoleHelper.WriteColoredLine(LocManager.Get("vow_hint"), Constants.SystemColor);
             }
             ConsoleHelper.WriteLine();
         }
@@ -87,9 +87,9 @@ namespace 猫娘
                 return;
             }
             int affection = Program.haogan?.get() ?? 0;
-            if (affection < 999)
+            if (affection < Constants.MaxAffection)
             {
-                ConsoleHelper.WriteCat(LocManager.Get("vow_need_aff", affection, 999));
+                ConsoleHelper.WriteCat(LocManager.Get("vow_need_aff", affection, Constants.MaxAffection));
                 ConsoleHelper.WriteLine();
                 return;
             }
@@ -104,7 +104,7 @@ namespace 猫娘
             ShopManager.SetCoins(ShopManager.GetCoins() - 500);
 
             ConsoleHelper.WriteLine();
-            ConsoleHelper.DrawSeparator('♥', 40, (ConsoleColor)Constants.HighlightColor);
+            ConsoleHelper.DrawSeparator('♥', 40, Constants.HighlightColor);
             foreach (string line in LocManager.GetList("vow_ceremony"))
             {
                 ConsoleHelper.WriteCat(line.Replace("{0}", Program.name));
@@ -145,7 +145,7 @@ namespace 猫娘
                 ConsoleHelper.WriteLine();
                 ConsoleHelper.Sleep(500);
             }
-            ConsoleHelper.DrawSeparator('♥', 40, (ConsoleColor)Constants.HighlightColor);
+            ConsoleHelper.DrawSeparator('♥', 40, Constants.HighlightColor);
             ConsoleHelper.WriteLine();
             ConsoleHelper.WriteSuccess(LocManager.Get("vow_reward"));
             ConsoleHelper.WriteLine();
