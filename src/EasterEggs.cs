@@ -403,7 +403,7 @@ namespace 猫娘
             Program.days.change_action(1);
             Program.days.save();
             // This is called after the affection and day counters are saved.
-            Program.pgiitem();
+            Program.RollItemDrops();
             Program.achievements?.Unlock("hidden_laser");
         }
 

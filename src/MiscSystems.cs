@@ -306,7 +306,7 @@ namespace 猫娘
             return "calm";
         }
 
-        public static int GetWeatherDropBonus()
+        public static int GetWeatherDropItemId()
         {
             string w = DailyWeather;
             if (w == "rainy") return 0;
@@ -381,7 +381,7 @@ namespace 猫娘
             ConsoleHelper.WriteColored(LocManager.Get("merchant_stays", StaysLeft), Constants.SystemColor);
             ConsoleHelper.WriteLine();
             ConsoleHelper.WriteLine();
-            // Order and prices here must match the ids and prices in BuySpecial and the cases in
+            // Order and prices here must match the ids and prices in TryGetSpecial and the cases in
             // ApplyEffect, since all use the same one-based slot.
             string[][] items = new[] {
                 new[] { "merchant_item_cake", "40" },
@@ -407,7 +407,7 @@ namespace 猫娘
         /// This only validates the slot and reports name and price; it neither checks nor deducts
         /// coins, so the caller does that before ApplyEffect.
         /// </summary>
-        public static bool BuySpecial(int slot, out string itemName, out int price)
+        public static bool TryGetSpecial(int slot, out string itemName, out int price)
         {
             itemName = null;
             price = 0;
@@ -825,7 +825,7 @@ namespace 猫娘
 
     public static class CatDiary
     {
-        private const string DiaryFile = "diary.txt";
+        private const string DiaryFile = Constants.DiaryFile;
         private static Random _rand = new Random();
         private static readonly object _writeLock = new object();
 

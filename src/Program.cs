@@ -120,7 +120,7 @@ namespace 猫娘
         }
 
         // ========== 辅助方法 ==========
-        public static void pgiitem()
+        public static void RollItemDrops()
         {
             int j;
             lock (_randLock) { j = rand.Next(0, 6); }
@@ -137,10 +137,10 @@ namespace 猫娘
                 猫娘.item.probability_getitem(j);
             }
             // 天气道具加成
-            int weather = SeasonSystem.GetWeatherDropBonus();
-            if (weather >= 0 && rand.Next(100) < 30)
+            int weatherItem = SeasonSystem.GetWeatherDropItemId();
+            if (weatherItem >= 0 && rand.Next(100) < 30)
             {
-                item.getitem(weather, 1);
+                item.getitem(weatherItem, 1);
             }
             item.saveitemquantity();
         }
@@ -418,18 +418,18 @@ namespace 猫娘
             if (!Directory.Exists(dataDir)) return;
             var map = new Dictionary<string, string>
             {
-                ["好感度.nyasave"] = "save/affection.nyasave",
-                ["item.nyasave"] = "save/items.nyasave",
-                ["item_quantity.nyasave"] = "save/quantities.nyasave",
-                ["achievements.nyasave"] = "save/achievements.nyasave",
-                ["coins.nyasave"] = "save/coins.nyasave",
-                ["days.txt"] = "save/days.dat",
-                ["register.txt"] = "save/register.dat",
-                ["register_last.txt"] = "save/register_last.dat",
-                ["streak.txt"] = "save/streak.dat",
-                ["speak.txt"] = "config/speak.dat",
-                ["call.txt"] = "config/call.dat",
-                ["name.txt"] = "config/name.dat",
+                ["好感度.nyasave"] = Constants.AffectionFile,
+                ["item.nyasave"] = Constants.ItemFile,
+                ["item_quantity.nyasave"] = Constants.ItemQuantityFile,
+                ["achievements.nyasave"] = Constants.AchievementFile,
+                ["coins.nyasave"] = Constants.CoinsFile,
+                ["days.txt"] = Constants.DaysFile,
+                ["register.txt"] = Constants.RegisterFile,
+                ["register_last.txt"] = Constants.RegisterLastFile,
+                ["streak.txt"] = Constants.StreakFile,
+                ["speak.txt"] = Constants.SpeakFile,
+                ["call.txt"] = Constants.CallFile,
+                ["name.txt"] = Constants.NameFile,
                 ["story_25.txt"] = null,
                 ["story_50.txt"] = null,
             };
@@ -573,9 +573,9 @@ namespace 猫娘
 
         private static void InitSpeakState()
         {
-            if (SaveHelper.FileExists("config/speak.dat"))
+            if (SaveHelper.FileExists(Constants.SpeakFile))
             {
-                string first = SaveHelper.ReadFirstLine("config/speak.dat");
+                string first = SaveHelper.ReadFirstLine(Constants.SpeakFile);
                 if (first == "false") { jinyan = false; haogan.speak(30000, 300000); }
                 else if (first == "true") { jinyan = true; haogan.speak(false); }
                 else { jinyan = false; haogan.speak(30000, 300000); }
@@ -594,12 +594,12 @@ namespace 猫娘
 
         private static void ShowWelcome()
         {
-            if (SaveHelper.FileExists("config/call.dat"))
-                master = SaveHelper.ReadAllText("config/call.dat")?.Trim() ?? LocManager.Get("default_master");
+            if (SaveHelper.FileExists(Constants.CallFile))
+                master = SaveHelper.ReadAllText(Constants.CallFile)?.Trim() ?? LocManager.Get("default_master");
             else
                 master = LocManager.Get("default_master");
-            if (SaveHelper.FileExists("config/name.dat"))
-                name = SaveHelper.ReadAllText("config/name.dat")?.Trim() ?? LocManager.Get("default_name");
+            if (SaveHelper.FileExists(Constants.NameFile))
+                name = SaveHelper.ReadAllText(Constants.NameFile)?.Trim() ?? LocManager.Get("default_name");
             else
                 name = LocManager.Get("default_name");
 
@@ -607,10 +607,10 @@ namespace 猫娘
             bool signedToday = true;
             string lastSign = "";
 
-            if (SaveHelper.FileExists("save/register.dat"))
+            if (SaveHelper.FileExists(Constants.RegisterFile))
             {
-                int.TryParse(SaveHelper.ReadFirstLine("save/register.dat"), out registerCount);
-                lastSign = SaveHelper.ReadFirstLine("save/register_last.dat") ?? "";
+                int.TryParse(SaveHelper.ReadFirstLine(Constants.RegisterFile), out registerCount);
+                lastSign = SaveHelper.ReadFirstLine(Constants.RegisterLastFile) ?? "";
                 if (!string.IsNullOrEmpty(lastSign))
                 {
                     try { signedToday = riqiduibi(DateTime.Parse(lastSign), DateTime.Now); } catch { }
@@ -658,7 +658,7 @@ namespace 猫娘
         /// <summary>返回主人称呼，空则用默认称呼。</summary>
         private static string GetCallerName()
         {
-            string c = SaveHelper.ReadAllText("config/call.dat")?.Trim();
+            string c = SaveHelper.ReadAllText(Constants.CallFile)?.Trim();
             if (string.IsNullOrEmpty(c)) return LocManager.Get("sys_nya_default_caller");
             return c;
         }
@@ -1275,7 +1275,7 @@ namespace 猫娘
             PersonalitySystem.RecordInteraction("pet"); MemorySystem.RecordInteraction("pet");
             PhotoAlbum.Snap("first_pet");
             CountAndAchieve("cnt_pet", 50, "pet_50");
-            pgiitem();
+            RollItemDrops();
             if (bonus > 1) ConsoleHelper.WriteSuccess(LocManager.Get("fortune_bonus"));
             ConsoleHelper.WriteLine();
         }
@@ -1302,7 +1302,7 @@ namespace 猫娘
             PersonalitySystem.RecordInteraction("hug"); MemorySystem.RecordInteraction("hug");
             PhotoAlbum.Snap("first_hug");
             CountAndAchieve("cnt_hug", 50, "hug_50");
-            pgiitem();
+            RollItemDrops();
             ConsoleHelper.WriteLine();
         }
 
@@ -1316,7 +1316,7 @@ namespace 猫娘
                 haogan.change(10, false);
                 haogan.save();
                 days.change_action(1); days.save();
-                SaveHelper.WriteAllText("config/speak.dat", "true");
+                SaveHelper.WriteAllText(Constants.SpeakFile, "true");
                 jinyan = true;
                 return;
             }
@@ -1336,7 +1336,7 @@ namespace 猫娘
                 days.change_action(1); days.save();
                 haogan.speak(true);
                 haogan.speak(30000, 300000);
-                SaveHelper.WriteAllText("config/speak.dat", "false");
+                SaveHelper.WriteAllText(Constants.SpeakFile, "false");
                 jinyan = false;
                 achievements?.Unlock("mute_cycle");
                 return;
@@ -1408,10 +1408,10 @@ namespace 猫娘
 
         private static void DoRegister()
         {
-            if (SaveHelper.FileExists("save/register.dat"))
+            if (SaveHelper.FileExists(Constants.RegisterFile))
             {
                 DateTime lastDate;
-                if (!DateTime.TryParse(SaveHelper.ReadFirstLine("save/register_last.dat"), out lastDate))
+                if (!DateTime.TryParse(SaveHelper.ReadFirstLine(Constants.RegisterLastFile), out lastDate))
                 {
                     ConsoleHelper.WriteSystem(LocManager.Get("sys_sign_error"));
                     ConsoleHelper.WriteLine();
@@ -1421,10 +1421,10 @@ namespace 猫娘
                 if (riqiduibi(lastDate, DateTime.Now))
                 {
                     int count;
-                    int.TryParse(SaveHelper.ReadFirstLine("save/register.dat") ?? "0", out count);
+                    int.TryParse(SaveHelper.ReadFirstLine(Constants.RegisterFile) ?? "0", out count);
                     count++;
-                    SaveHelper.WriteAllText("save/register.dat", count.ToString());
-                    SaveHelper.WriteAllText("save/register_last.dat", DateTime.Now.ToString());
+                    SaveHelper.WriteAllText(Constants.RegisterFile, count.ToString());
+                    SaveHelper.WriteAllText(Constants.RegisterLastFile, DateTime.Now.ToString());
 
                     int streak = CalcStreak(lastDate);
                     int bonusCoins = 10;
@@ -1460,10 +1460,10 @@ namespace 猫娘
             }
             else
             {
-                SaveHelper.WriteAllText("save/register.dat", "1");
-                SaveHelper.WriteAllText("save/register_last.dat", DateTime.Now.ToString());
-                SaveHelper.WriteAllText("save/streak.dat", "1");
-                string c = SaveHelper.FileExists("config/call.dat") ? SaveHelper.ReadAllText("config/call.dat")?.Trim() : "";
+                SaveHelper.WriteAllText(Constants.RegisterFile, "1");
+                SaveHelper.WriteAllText(Constants.RegisterLastFile, DateTime.Now.ToString());
+                SaveHelper.WriteAllText(Constants.StreakFile, "1");
+                string c = SaveHelper.FileExists(Constants.CallFile) ? SaveHelper.ReadAllText(Constants.CallFile)?.Trim() : "";
                 string callName = !string.IsNullOrEmpty(c) ? c : LocManager.Get("sys_nya_default_caller");
                 ConsoleHelper.WriteSuccess(LocManager.Get("sign_ok_new", callName, 1));
                 ShopManager.AddCoins(10);
@@ -1512,7 +1512,7 @@ namespace 猫娘
 
         private static void DoNyaCall(string cmd)
         {
-            SaveHelper.WriteAllText("config/call.dat", cmd.Substring(9));
+            SaveHelper.WriteAllText(Constants.CallFile, cmd.Substring(9));
             master = cmd.Substring(9);
             ConsoleHelper.WriteSuccess(LocManager.Get("ui_call_ok"));
             ConsoleHelper.WriteLine();
@@ -1520,9 +1520,9 @@ namespace 猫娘
 
         private static void DoNyaNya()
         {
-            if (SaveHelper.FileExists("config/call.dat"))
+            if (SaveHelper.FileExists(Constants.CallFile))
             {
-                string caller = SaveHelper.ReadAllText("config/call.dat")?.Trim();
+                string caller = SaveHelper.ReadAllText(Constants.CallFile)?.Trim();
                 ConsoleHelper.WriteCat(LocManager.Get("ui_nya_nya_call", caller));
             }
             else
@@ -1532,7 +1532,7 @@ namespace 猫娘
 
         private static void DoNyaName(string cmd)
         {
-            SaveHelper.WriteAllText("config/name.dat", cmd.Substring(9));
+            SaveHelper.WriteAllText(Constants.NameFile, cmd.Substring(9));
             name = cmd.Substring(9);
             ConsoleHelper.WriteSuccess(LocManager.Get("ui_setting_name"));
             ConsoleHelper.WriteLine();
@@ -1631,11 +1631,11 @@ namespace 猫娘
 
         private static void DoNyaReg()
         {
-            if (SaveHelper.FileExists("save/register.dat"))
+            if (SaveHelper.FileExists(Constants.RegisterFile))
             {
-                string count = SaveHelper.ReadFirstLine("save/register.dat");
-                string lastDate = SaveHelper.ReadFirstLine("save/register_last.dat");
-                string caller = SaveHelper.FileExists("config/call.dat") ? SaveHelper.ReadAllText("config/call.dat")?.Trim() : "";
+                string count = SaveHelper.ReadFirstLine(Constants.RegisterFile);
+                string lastDate = SaveHelper.ReadFirstLine(Constants.RegisterLastFile);
+                string caller = SaveHelper.FileExists(Constants.CallFile) ? SaveHelper.ReadAllText(Constants.CallFile)?.Trim() : "";
                 if (!string.IsNullOrEmpty(caller))
                     ConsoleHelper.WriteCat(LocManager.Get("nya_reg_info", caller, count, lastDate));
                 else
@@ -1643,7 +1643,7 @@ namespace 猫娘
             }
             else
             {
-                string caller = SaveHelper.FileExists("config/call.dat") ? SaveHelper.ReadAllText("config/call.dat")?.Trim() : "";
+                string caller = SaveHelper.FileExists(Constants.CallFile) ? SaveHelper.ReadAllText(Constants.CallFile)?.Trim() : "";
                 if (!string.IsNullOrEmpty(caller))
                     ConsoleHelper.WriteCat(LocManager.Get("nya_reg_none", caller));
                 else
@@ -2001,7 +2001,7 @@ namespace 猫娘
             MoodSystem.OnInteraction("whine");
             PersonalitySystem.RecordInteraction("whine"); MemorySystem.RecordInteraction("whine");
             CountAndAchieve("cnt_whine", 5, "whine_5");
-            pgiitem();
+            RollItemDrops();
             ConsoleHelper.WriteLine();
         }
 
@@ -2143,7 +2143,7 @@ namespace 猫娘
             haogan.change(2 + PersonalitySystem.GetInteractionBonus("tease"), true);
             haogan.save();
             days.change_action(1); days.save();
-            pgiitem();
+            RollItemDrops();
             TaskManager.OnAction("tease");
             MoodSystem.OnInteraction("tease");
             PersonalitySystem.RecordInteraction("tease");
@@ -2242,7 +2242,7 @@ namespace 猫娘
             MoodSystem.OnInteraction("joke");
             PersonalitySystem.RecordInteraction("joke"); MemorySystem.RecordInteraction("joke");
             CountAndAchieve("cnt_joke", 10, "joke_10");
-            PhotoAlbum.Snap("first_joke"); pgiitem();
+            PhotoAlbum.Snap("first_joke"); RollItemDrops();
         }
         private static void DoJue()
         {
@@ -2256,7 +2256,7 @@ namespace 猫娘
             TaskManager.OnAction("jue");
             MoodSystem.OnInteraction("jue");
             PersonalitySystem.RecordInteraction("jue"); MemorySystem.RecordInteraction("jue");
-            pgiitem();
+            RollItemDrops();
         }
 
         private static void DoChat()
@@ -2273,14 +2273,14 @@ namespace 猫娘
             PersonalitySystem.RecordInteraction("chat"); MemorySystem.RecordInteraction("chat");
             CountAndAchieve("cnt_chat", 20, "chat_20");
             PhotoAlbum.Snap("first_chat");
-            pgiitem();
+            RollItemDrops();
         }
 
         // ---- 签到辅助: 计算连续签到天数 ----
         private static int CalcStreak(DateTime lastDate)
         {
             int streak = 0;
-            int.TryParse(SaveHelper.ReadFirstLine("save/streak.dat"), out streak);
+            int.TryParse(SaveHelper.ReadFirstLine(Constants.StreakFile), out streak);
 
             DateTime yesterday = DateTime.Now.AddDays(-1);
             if (lastDate.Year == yesterday.Year && lastDate.Month == yesterday.Month && lastDate.Day == yesterday.Day)
@@ -2291,7 +2291,7 @@ namespace 猫娘
             {
                 streak = 1;
             }
-            SaveHelper.WriteAllText("save/streak.dat", streak.ToString());
+            SaveHelper.WriteAllText(Constants.StreakFile, streak.ToString());
             return streak;
         }
 
@@ -2616,7 +2616,7 @@ namespace 猫娘
                 // 旅行商人特供商品 (id 1-5)
                 if (WanderingMerchant.IsHere && id >= 1 && id <= 5)
                 {
-                    if (WanderingMerchant.BuySpecial(id, out string specialName, out int specialCost))
+                    if (WanderingMerchant.TryGetSpecial(id, out string specialName, out int specialCost))
                     {
                         int c = ShopManager.GetCoins(); if (c >= specialCost) { ShopManager.SetCoins(c - specialCost); WanderingMerchant.ApplyEffect(id); WanderingMerchant.ConsumeStay(); ConsoleHelper.WriteSuccess(LocManager.Get("shop_buy_ok", specialName, specialCost)); ConsoleHelper.WriteLine(); }
                         else { ConsoleHelper.WriteCat(LocManager.Get("shop_no_coin")); ConsoleHelper.WriteLine(); }

@@ -13,13 +13,13 @@ namespace 猫娘
             // Each setting loads only if its file exists. Otherwise the language's default stays.
             master = LocManager.Get("default_master");
             name = LocManager.Get("default_name");
-            if (SaveHelper.FileExists("config/call.dat"))
+            if (SaveHelper.FileExists(Constants.CallFile))
             {
-                master = SaveHelper.ReadAllText("config/call.dat")?.Trim() ?? LocManager.Get("default_master");
+                master = SaveHelper.ReadAllText(Constants.CallFile)?.Trim() ?? LocManager.Get("default_master");
             }
-            if (SaveHelper.FileExists("config/name.dat"))
+            if (SaveHelper.FileExists(Constants.NameFile))
             {
-                name = SaveHelper.ReadAllText("config/name.dat")?.Trim() ?? LocManager.Get("default_name");
+                name = SaveHelper.ReadAllText(Constants.NameFile)?.Trim() ?? LocManager.Get("default_name");
             }
         }
         private static string name = "猫娘";
@@ -193,12 +193,12 @@ namespace 猫娘
             }
 
             // Reached only after all 5 valid guesses miss. A loss still raises affection by 2 and
-            // calls pgiitem.
+            // calls RollItemDrops.
             ConsoleHelper.WriteCat(LocManager.Get("game_guess_lose", master, secret));
             ConsoleHelper.WriteLine();
             haogan.change(2, true);
             haogan.save();
-            Program.pgiitem();
+            Program.RollItemDrops();
         }
 
         private void RockPaperScissors()
@@ -286,7 +286,7 @@ namespace 猫娘
                 ConsoleHelper.WriteLine();
                 haogan.change(3, true);
                 haogan.save();
-                Program.pgiitem();
+                Program.RollItemDrops();
                 int rewardKan = 8;
                 if (Program.IsLuckyDay()) rewardKan *= 2;
                 ShopManager.AddCoins(rewardKan);
@@ -407,7 +407,7 @@ namespace 猫娘
                     // gives 1 affection and an item.
                     ConsoleHelper.WriteCat(LocManager.Get("game_mem_exit_progress", master, level - 1, maxLevel));
                     ConsoleHelper.WriteLine();
-                    if (level > 1) { haogan.change(1, true); haogan.save(); Program.pgiitem(); }
+                    if (level > 1) { haogan.change(1, true); haogan.save(); Program.RollItemDrops(); }
                     return;
                 }
 
@@ -440,7 +440,7 @@ namespace 猫娘
                     ConsoleHelper.WriteLine();
                     haogan.change(1, true);
                     haogan.save();
-                    Program.pgiitem();
+                    Program.RollItemDrops();
                     return;
                 }
             }
@@ -740,7 +740,7 @@ namespace 猫娘
                 int rewardKan = 8;
                 if (Program.IsLuckyDay()) rewardKan *= 2;
                 ShopManager.AddCoins(rewardKan);
-                Program.pgiitem();
+                Program.RollItemDrops();
                 Program.CountAndAchieve("cnt_dice_win", 3, "dice_win3");
             }
             else
