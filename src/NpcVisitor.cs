@@ -251,7 +251,6 @@ namespace 猫娘
             if (!IsVisiting) { ConsoleHelper.WriteSystem(LocManager.Get("npc_not_visiting")); ConsoleHelper.WriteLine(); return false; }
             int idx = GetNpcIndex(_currentVisitor);
             if (idx < 0) return false;
-            // Indexes 0..9 give +3, 10..19 give +5, and 20 and up give +10.
             if (item.quantity == null || itemId < 0 || itemId >= item.quantity.Length || item.quantity[itemId] <= 0)
             {
                 ConsoleHelper.WriteCat(LocManager.Get("npc_gift_no_item")); ConsoleHelper.WriteLine();
@@ -281,9 +280,8 @@ namespace 猫娘
         private static void CheckFriendshipReward(int idx)
         {
             // Rewards are tied to the highest 20-step threshold reached, from 20 to 100, and a
-            // per-NPC marker keeps each one from paying twice. A jump past two thresholds, such as
-            // a +10 gift going from 38 to 41, pays only the higher one. The level skipped over is
-            // never checked.
+            // per-NPC marker keeps each one from paying twice. Only the threshold of the level now
+            // reached is checked; no gain is above 10, so no level is skipped.
             int newLevel = _npcs[idx].Friendship / 20;
             int levelThreshold = newLevel * 20;
             if (levelThreshold < 20) return;

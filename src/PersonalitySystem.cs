@@ -30,7 +30,7 @@ namespace 猫娘
             return false;
         }
 
-        /// <summary>按 id 取性格三元组（找不到返回默认）</summary>
+        /// <summary>按 id 取性格四元组（找不到返回默认）</summary>
         private static (string id, string name, string desc, string emoji) FindPersonality(string id)
         {
             foreach (var p in _personalities) if (p.id == id) return p;
