@@ -141,8 +141,7 @@ namespace 猫娘
         {
             // load reads these lines back by prefix. The Substring offsets 6 and 9 are the prefix
             // lengths.
-            string content = $"day = {day}\r\naction = {action}";
-            SaveHelper.WriteAllText(Constants.DaysFile, content);
+            SaveHelper.WriteAllText(Constants.DaysFile, $"day = {day}\r\naction = {action}");
         }
 
         public void load()
